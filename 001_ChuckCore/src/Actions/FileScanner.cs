@@ -181,12 +181,12 @@ namespace ChuckCore.Actions
                         }
                     }
 
-                    driveScanner.CreateIndex(distinctDriveLetters.ToArray(), ActionPerformer.GetErrorHandler());
+                    driveScanner.CreateIndex(distinctDriveLetters.ToArray(), ActionPerformer.ErrorHandler);
                 }
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetErrorHandler().LogException(Settings.Resources.createIndexFailed, ex);
+                ActionPerformer.ErrorHandler.LogException(Settings.Resources.createIndexFailed, ex);
                 // The exception is logged and then rethrown, so the caller still sees the failure.
                 throw;
             }
@@ -313,7 +313,7 @@ namespace ChuckCore.Actions
                 }
                 catch (Exception ex)
                 {
-                    ActionPerformer.GetErrorHandler().LogInfo(Settings.Resources.directoryLookupFailed, ex);
+                    ActionPerformer.ErrorHandler.LogInfo(Settings.Resources.directoryLookupFailed, ex);
                 }
             }
             return directories;
@@ -459,7 +459,7 @@ namespace ChuckCore.Actions
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetErrorHandler().LogException(Settings.Resources.findFilesFailed, ex);
+                ActionPerformer.ErrorHandler.LogException(Settings.Resources.findFilesFailed, ex);
                 throw;
             }
         }

@@ -140,7 +140,7 @@ namespace ChuckCore.Model
             }
             catch (Exception exception)
             {
-                Perform.ActionPerformer.ThisAsLogger()
+                Perform.ActionPerformer.ErrorHandler
                        .LogException(
                            "DirectoryState::Delete() - Exception occured while deleting a directory and its containing elements.",
                            exception);
@@ -205,7 +205,7 @@ namespace ChuckCore.Model
                             {
                                 // A failure in one child is logged and the loop moves on to the
                                 // next sibling.
-                                Perform.ActionPerformer.ThisAsLogger()
+                                Perform.ActionPerformer.ErrorHandler
                                        .LogInfo("while deleting" + h,
                                                 ex);
                             }
@@ -213,7 +213,7 @@ namespace ChuckCore.Model
                     }
                     catch (Exception e)
                     {
-                        Perform.ActionPerformer.ThisAsLogger()
+                        Perform.ActionPerformer.ErrorHandler
                               .LogException(e);
                     }
 
@@ -232,7 +232,7 @@ namespace ChuckCore.Model
                                 }
                                 catch (Exception ex)
                                 {
-                                    Perform.ActionPerformer.ThisAsLogger()
+                                    Perform.ActionPerformer.ErrorHandler
                                            .LogException(
                                                "DirectoryState::Delete() - Exception occured while deleting a file " + s,
                                                ex);
@@ -257,7 +257,7 @@ namespace ChuckCore.Model
                     }
                     catch (Exception argh)
                     {
-                        Perform.ActionPerformer.ThisAsLogger()
+                        Perform.ActionPerformer.ErrorHandler
                               .LogException("Cannot delete a directory: " + path,
                                             argh);
                     }
@@ -274,19 +274,19 @@ namespace ChuckCore.Model
 
             catch (PathTooLongException ptle)
             {
-                Perform.ActionPerformer.ThisAsLogger().LogException(ptle);
+                Perform.ActionPerformer.ErrorHandler.LogException(ptle);
             }
             catch (FileNotFoundException fnfe)
             {
-                Perform.ActionPerformer.ThisAsLogger().LogException(fnfe);
+                Perform.ActionPerformer.ErrorHandler.LogException(fnfe);
             }
             catch (DirectoryNotFoundException dnfe)
             {
-                Perform.ActionPerformer.ThisAsLogger().LogException(dnfe);
+                Perform.ActionPerformer.ErrorHandler.LogException(dnfe);
             }
             catch (UnauthorizedAccessException uae)
             {
-                Perform.ActionPerformer.ThisAsLogger().LogException(uae);
+                Perform.ActionPerformer.ErrorHandler.LogException(uae);
             }
         }
 
@@ -308,7 +308,7 @@ namespace ChuckCore.Model
                     }
                     catch (Exception argh)
                     {
-                        Perform.ActionPerformer.ThisAsLogger()
+                        Perform.ActionPerformer.ErrorHandler
                               .LogInfo("Cannot delete a directory: " + path + " because it may not exist anymore",
                                        argh);
                     }

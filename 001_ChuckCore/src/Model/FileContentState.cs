@@ -19,7 +19,7 @@ namespace ChuckCore.Model
             _numberOfCountableEntries = numberOfCountableEntries;
             // Must follow SetFileState, because the FileState property reads the field set there.
             // The entry count is passed on to the file.
-            FileState.CountRegexMatches(_numberOfCountableEntries);
+            FileState.SetCountableEntries(_numberOfCountableEntries);
         }
 
         public long NumberOfCountableEntries

@@ -6,6 +6,7 @@ using AbDriveScan;
 using ChuckCore.Model.Interfaces;
 using ChuckCore.Model.Patterns;
 using ChuckCore.Perform;
+using ChuckCore.Perform.StateFactories.Factories;
 using Shredder;
 
 namespace ChuckCore.Model
@@ -86,12 +87,12 @@ namespace ChuckCore.Model
                     }
                     catch (Exception ex)
                     {
-                        if (ActionPerformer.GetAbLogger() != null)
+                        if (ActionPerformer.ErrorHandler != null)
                         {
                             if (fileInfoObject != null && fileInfoObject.FullName != null)
-                                ActionPerformer.GetAbLogger().LogInfo("Could not get Size of File " + fileInfoObject.FullName, ex);
+                                ActionPerformer.ErrorHandler.LogInfo("Could not get Size of File " + fileInfoObject.FullName, ex);
                             else
-                                ActionPerformer.GetAbLogger().LogInfo("Could not get Size of File ", ex);
+                                ActionPerformer.ErrorHandler.LogInfo("Could not get Size of File ", ex);
                         }
                         fileSize = 0;
                     }
@@ -163,7 +164,7 @@ namespace ChuckCore.Model
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetAbLogger().LogInfo("Could not delete File " + fileInfoObject.FullName, ex);
+                ActionPerformer.ErrorHandler.LogInfo("Could not delete File " + fileInfoObject.FullName, ex);
                 return false;
             }
         }
@@ -183,11 +184,11 @@ namespace ChuckCore.Model
 
             try
             {
-                return Wipe.ByPath(fileInfoObject.FullName, syncLockForFileShredder, deleteMethod);
+                return FileStateDeleter.DeleteSingleFile(fileInfoObject.FullName, syncLockForFileShredder, deleteMethod);
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetAbLogger().LogException(ex);
+                ActionPerformer.ErrorHandler.LogException(ex);
                 return false;
             }
         }
@@ -211,7 +212,7 @@ namespace ChuckCore.Model
                 }
                 catch (Exception ex)
                 {
-                    ActionPerformer.GetAbLogger().LogException(ex);
+                    ActionPerformer.ErrorHandler.LogException(ex);
                     return false;
                 }
                 return true;
@@ -231,7 +232,7 @@ namespace ChuckCore.Model
             try
             {
                 string fullname = fileInfo.FullName;
-                ActionPerformer.GetAbLogger().LogInfo("Try to delete File: " + fullname);
+                ActionPerformer.ErrorHandler.LogInfo("Try to delete File: " + fullname);
                 // The attributes are reset to Normal first, because File.Delete refuses read-only
                 // files; a failure here is only logged and the delete is still attempted.
                 ChangeFileAttributes(fullname);
@@ -240,13 +241,13 @@ namespace ChuckCore.Model
                 DeleteFileFromDisk(fileInfo, 2000);
 
                 if (File.Exists(fileInfo.FullName))
-                    ActionPerformer.GetAbLogger().LogErrorMessage("Try to delete File: " + fullname + " ("+PatternElements.OSMAJORVERSION+")");
+                    ActionPerformer.ErrorHandler.LogErrorMessage("Try to delete File: " + fullname + " ("+PatternElements.OSMAJORVERSION+")");
                 else
-                    ActionPerformer.GetAbLogger().LogInfo("File: " + fullname + " successfully deleted!");
+                    ActionPerformer.ErrorHandler.LogInfo("File: " + fullname + " successfully deleted!");
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetAbLogger().LogException("Exception ocurred during file deletion ", ex);
+                ActionPerformer.ErrorHandler.LogException("Exception ocurred during file deletion ", ex);
             }
         }
 
@@ -267,7 +268,7 @@ namespace ChuckCore.Model
                 }
                 catch (Exception ex)
                 {
-                    ActionPerformer.GetAbLogger().LogInfo("File: " + fileInfo.FullName + " (" + PatternElements.OSMAJORVERSION + ") ", ex);
+                    ActionPerformer.ErrorHandler.LogInfo("File: " + fileInfo.FullName + " (" + PatternElements.OSMAJORVERSION + ") ", ex);
                 }
                 finally
                 {
@@ -288,20 +289,20 @@ namespace ChuckCore.Model
         {
             try
             {
-                ActionPerformer.GetAbLogger().LogInfo("Try to delete File: " + fileToDelete);
+                ActionPerformer.ErrorHandler.LogInfo("Try to delete File: " + fileToDelete);
                 ChangeFileAttributes(fileToDelete);
                 
                 FileInfo fileInfo = new FileInfo(fileToDelete);
                 DeleteFileFromDisk(fileInfo, 2000);
 
                 if (File.Exists(fileInfo.FullName))
-                    ActionPerformer.GetAbLogger().LogErrorMessage("Try to delete File: " + fileToDelete + " (" + PatternElements.OSMAJORVERSION + ")");
+                    ActionPerformer.ErrorHandler.LogErrorMessage("Try to delete File: " + fileToDelete + " (" + PatternElements.OSMAJORVERSION + ")");
                 else
-                    ActionPerformer.GetAbLogger().LogInfo("File: " + fileToDelete + " successfully deleted!");
+                    ActionPerformer.ErrorHandler.LogInfo("File: " + fileToDelete + " successfully deleted!");
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetAbLogger().LogException("Exception ocurred during file deletion ", ex);
+                ActionPerformer.ErrorHandler.LogException("Exception ocurred during file deletion ", ex);
             }
         }
 
@@ -313,11 +314,11 @@ namespace ChuckCore.Model
             }
             catch (UnauthorizedAccessException ex)
             {
-                ActionPerformer.GetAbLogger().LogInfo("Couldn't set Attributes for: " + fullname, ex);
+                ActionPerformer.ErrorHandler.LogInfo("Couldn't set Attributes for: " + fullname, ex);
             }
             catch (Exception ex)
             {
-                ActionPerformer.GetAbLogger().LogException("Couldn't set Attributes for: " + fullname, ex);
+                ActionPerformer.ErrorHandler.LogException("Couldn't set Attributes for: " + fullname, ex);
             }
         }
 

@@ -86,7 +86,7 @@ namespace ChuckCore.Model
                 // Access for reg keys can be deined - for example SAM, SECURITY, and Claims see: http://blogs.technet.com/b/markrussinovich/archive/2008/12/29/3406035.aspx
                 // For these if it does not work assume that we should search for existence of the key.
                 
-                ChuckCore.Perform.ActionPerformer.GetInstance().LogInfo("Reg key probably carries special security privileges. Access denied.", e);
+                ChuckCore.Perform.ActionPerformer.ErrorHandler.LogInfo("Reg key probably carries special security privileges. Access denied.", e);
                 // If the key cannot be read, it counts as a single entry, matching the
                 // existence-only case.
                 _numberOfCountableEntries = 1;

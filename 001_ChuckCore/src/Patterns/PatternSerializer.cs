@@ -32,7 +32,7 @@ namespace ChuckCore.Patterns
             {
                 // Errors are shown in a message box rather than thrown, so callers cannot tell
                 // that serialization failed and the writer may hold partial XML.
-                MessageBox.Show(e + Env.Newline + e.StackTrace);
+                MessageBox.Show(e + System.Environment.NewLine + e.StackTrace);
             }
         }
     }

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AbDriveScan.EventArgs;
 using AbLogger;
+using ChuckCore.Actions;
 using ChuckCore.Model;
 using ChuckCore.Model.Datatypes;
 using ChuckCore.Model.Enums;
@@ -20,6 +21,7 @@ using ChuckCore.Helpers;
 using ChuckCore.Patterns;
 using ChuckCore.Perform.BackupTool;
 using ChuckCore.Perform.StateFactories;
+using ChuckCore.Perform.StateFactories.Factories;
 using Shredder;
 using SevenZip;
 using Action = ChuckCore.Model.Enums.Action;
@@ -60,7 +62,7 @@ namespace ChuckCore.Perform
         private readonly List<string> _lstSearchExceptions;
         private SystemScanStatus _systemScanStatus;
         private readonly IEnumerable<long> _lstOnlySearchThesePatterns;
-        private DriveScanner _currentScanner;
+        private FileScanner _currentScanner;
         private bool _invokeEventsSynchronus;
         #endregion
 
@@ -638,7 +640,7 @@ namespace ChuckCore.Perform
                         try
                         {
                             bool successful = state.Delete();
-                            CGroup.MoveStateToNewGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
+                            CGroup.RemovePatternFromGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
                         }
                         catch (FatalExecutionEngineException e)
                         {
@@ -679,7 +681,7 @@ namespace ChuckCore.Perform
                                     successful = state.Delete();
                                 }
                             }
-                            CGroup.MoveStateToNewGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
+                            CGroup.RemovePatternFromGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
                         }
                         catch (FatalExecutionEngineException e)
                         {
@@ -709,7 +711,7 @@ namespace ChuckCore.Perform
                             try
                             {
                                 bool successful = state.Delete();
-                                CGroup.MoveStateToNewGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
+                                CGroup.RemovePatternFromGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
                             }
                             catch (FatalExecutionEngineException e)
                             {
@@ -1115,10 +1117,10 @@ namespace ChuckCore.Perform
                     }
                 }
                 _systemScanStatus.NumberOfPerformedSeaches = 0;
-                using (DriveScanner driveScanner = new DriveScanner(ErrorHandler, _useMemoryDatabaseWhenScanningDrives, !do_not_use_Sqlite_database))
+                using (FileScanner driveScanner = new FileScanner(ErrorHandler, _useMemoryDatabaseWhenScanningDrives, !do_not_use_Sqlite_database))
                 {
-                    driveScanner.ScanningStarted += CurrentDriveScannerScanningStarted;
-                    driveScanner.ScanningFinished += CurrentDriveScannerScanningFinished;
+                    driveScanner.AddPrepareToScanHandler(CurrentDriveScannerScanningStarted);
+                    driveScanner.AddIndexingFinishedHandler(CurrentDriveScannerScanningFinished);
                     try
                     {
                         lock (this)
@@ -1131,9 +1133,9 @@ namespace ChuckCore.Perform
 
                         // The drive scanner sends database progress only during the ScanDrives
                         // assignment, so the handler is attached just for that call.
-                        driveScanner.CreatingDatabaseChanged += InvokeNumberFilesScannedChanged;
-                        driveScanner.ScanDrives = lstDisktStates;
-                        driveScanner.CreatingDatabaseChanged -= InvokeNumberFilesScannedChanged;
+                        driveScanner.AddFileIndexUpdatedHandler(InvokeNumberFilesScannedChanged);
+                        driveScanner.CreateIndex(lstDisktStates);
+                        driveScanner.RemoveFileIndexUpdatedHandler(InvokeNumberFilesScannedChanged);
                     }
                     catch (Exception ex)
                     {
@@ -1201,8 +1203,8 @@ namespace ChuckCore.Perform
                     {
                         ExcecutionFinished(ActionStep.SCANNING_FOR_DIRECTORIES);
                     }
-                    driveScanner.ScanningStarted -= CurrentDriveScannerScanningStarted;
-                    driveScanner.ScanningFinished -= CurrentDriveScannerScanningFinished;
+                    driveScanner.RemovePrepareToScanHandler(CurrentDriveScannerScanningStarted);
+                    driveScanner.RemoveIndexingFinishedHandler(CurrentDriveScannerScanningFinished);
 
                     try
                     {
@@ -1304,7 +1306,7 @@ namespace ChuckCore.Perform
                     {
                         ExcecutionFinished(ActionStep.SCANNING_FOR_REGISTRY_DATA);
                     }
-                    driveScanner.FinishScanning();
+                    driveScanner.DiscardResults();
                 }
             }
             catch (Exception ex)
@@ -1484,7 +1486,7 @@ namespace ChuckCore.Perform
                     break;
                 }
                 ScanStatusChanged(filePattern);
-                RegistryStateFactory factory = new RegistryStateFactory(filePattern, _lstSearchExceptions);
+                RegistryKeyStateFactory factory = new RegistryKeyStateFactory(filePattern, _lstSearchExceptions);
                 try
                 {
                     factory.StatusChanged += RegistryKeyScanStatusChanged;
@@ -1512,7 +1514,7 @@ namespace ChuckCore.Perform
         /// <param name="driveScanner">The drive scanner.</param>
         /// <param name="fileContentPatterns">The file content patterns.</param>
         /// <returns></returns>
-        private List<FileState> ScanFiles(IEnumerable<CFilePattern> filePatterns, List<DiskState> diskStates, out List<DirectoryState> directories, DriveScanner driveScanner, List<CFileContentPattern> fileContentPatterns)
+        private List<FileState> ScanFiles(IEnumerable<CFilePattern> filePatterns, List<DiskState> diskStates, out List<DirectoryState> directories, FileScanner driveScanner, List<CFileContentPattern> fileContentPatterns)
         {
             ParallelOptions opt = new ParallelOptions();
             opt.MaxDegreeOfParallelism = 11;
@@ -1536,7 +1538,7 @@ namespace ChuckCore.Perform
 
         }
 
-        private void ScanFiles(CFilePattern pattern, List<DiskState> diskStates, DriveScanner driveScanner, List<CFileContentPattern> fileContentPatterns, List<DirectoryState> lstDiskStates, List<FileState> lstStates)
+        private void ScanFiles(CFilePattern pattern, List<DiskState> diskStates, FileScanner driveScanner, List<CFileContentPattern> fileContentPatterns, List<DirectoryState> lstDiskStates, List<FileState> lstStates)
         {
             FileStateFactory factory = new FileStateFactory(pattern, diskStates, _lstSearchExceptions, driveScanner, fileContentPatterns);
             try
@@ -1574,7 +1576,7 @@ namespace ChuckCore.Perform
         /// <param name="shouldScan">if set to <c>true</c> [should scan].</param>
         /// <param name="driveScanner">The drive scanner.</param>
         /// <returns></returns>
-        private IEnumerable<DirectoryState> ScanForDirectories(IEnumerable<CDirectoryPattern> directoryPatterns, List<DiskState> lstDiskStates, bool shouldScan, DriveScanner driveScanner)
+        private IEnumerable<DirectoryState> ScanForDirectories(IEnumerable<CDirectoryPattern> directoryPatterns, List<DiskState> lstDiskStates, bool shouldScan, FileScanner driveScanner)
         {
             List<DirectoryState> lstStates = new List<DirectoryState>();
             foreach (CDirectoryPattern filePattern in directoryPatterns)

@@ -331,7 +331,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
             }
             catch (Exception ex)
             {
-                ActionPerformer.ChuckErrorHandler.LogException(ex);
+                ActionPerformer.ErrorHandler.LogException(ex);
                 return false;
             }
         }
@@ -397,7 +397,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
             catch (Exception ex)
             {
                 // Any exception is logged and returns false, which tells the shredder to stop.
-                ActionPerformer.ChuckErrorHandler.LogException(ex);
+                ActionPerformer.ErrorHandler.LogException(ex);
                 return false;
             }
         }

@@ -107,7 +107,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
             }
             catch (Exception cchex)
             {
-                ActionPerformer.ChuckErrorHandler
+                ActionPerformer.ErrorHandler
                     .LogErrorMessage(Strings.S11+key + Strings.S12 + cchex+Strings.S13+ cchex.StackTrace);
             }
         }
@@ -174,7 +174,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
                     }
                     catch(Exception)
                     {
-                        ActionPerformer.ChuckErrorHandler.LogErrorMessage(Strings.S14+key+Strings.S15);
+                        ActionPerformer.ErrorHandler.LogErrorMessage(Strings.S14+key+Strings.S15);
                     }
                 }
                 else

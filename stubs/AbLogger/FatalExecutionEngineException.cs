@@ -1,0 +1,12 @@
+// Stand-in for the AbLogger library: the exception that marks a failure the engine cannot go on from.
+using System;
+
+namespace AbLogger
+{
+    public class FatalExecutionEngineException : Exception
+    {
+        public FatalExecutionEngineException(string message) : base(message)
+        {
+        }
+    }
+}

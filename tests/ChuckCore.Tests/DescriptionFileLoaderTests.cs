@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ChuckCore.LoadSave;
+using ChuckCore.Model.Patterns;
+using ChuckCore.Patterns;
+using Xunit;
+
+namespace ChuckCore.Tests
+{
+    public class DescriptionFileLoaderTests
+    {
+        [Fact]
+        public void LoadsWhatPatternSerializerWrote()
+        {
+            string dir = TestFiles.NewDirectory();
+            string path = Path.Combine(dir, "patterns.xml");
+            TestFiles.WriteDescription(path, TestFiles.SamplePatterns());
+
+            DescriptionFileLoader loader = new DescriptionFileLoader(path);
+
+            CDirectoryPattern directory = loader.Patterns.OfType<CDirectoryPattern>().Single();
+            Assert.Equal("Temp", directory.Category.Name);
+            Assert.Equal("Disk", directory.Disks.Single().Name);
+            CFilePattern file = loader.Patterns.OfType<CFilePattern>().Single();
+            Assert.Same(directory, file.ParentDirectories.Single());
+            Assert.Same(file, loader.Patterns.OfType<CFileContentPattern>().Single().ParentFilePattern);
+            CGroup group = loader.Patterns.OfType<CGroup>().Single(g => g.Name == "Delete");
+            Assert.Contains(file, loader.GroupPatternMapping.GetPatternsForGroup(group));
+        }
+    }
+}
