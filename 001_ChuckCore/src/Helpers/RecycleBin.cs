@@ -29,12 +29,26 @@ namespace ChuckCore.Helpers
             sHQueryRBInfo.cbSize = Marshal.SizeOf(sHQueryRBInfo.GetType());
             // A null root path queries the recycle bins of all drives.
             Int32 hr = SHQueryRecycleBin(null, ref sHQueryRBInfo);
-            return hr;
+            return (long)sHQueryRBInfo.i64Size;
         }
 
         public int GetCount()
         {
-            return 1;
+            var sHQueryRBInfo = new SHQUERYRBINFO();
+            sHQueryRBInfo.cbSize = Marshal.SizeOf(sHQueryRBInfo.GetType());
+            SHQueryRecycleBin(null, ref sHQueryRBInfo);
+            return (int)sHQueryRBInfo.i64NumItems;
+        }
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern Int32 SHEmptyRecycleBin(IntPtr hwnd, string pszRootPath, UInt32 dwFlags);
+
+        /// <summary>
+        /// Empties the recycle bins of all drives without confirmation, progress window or sound.
+        /// </summary>
+        public void Empty()
+        {
+            Marshal.ThrowExceptionForHR(SHEmptyRecycleBin(IntPtr.Zero, null, 0x7));
         }
     }
 }
