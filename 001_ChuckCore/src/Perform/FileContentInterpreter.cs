@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using ChuckCore.Helpers;
+using ChuckCore.Helpers.IniFiles.IniFileParser;
 using ChuckCore.Model.Enums;
 using ChuckCore.Model.Patterns;
 using Action = ChuckCore.Model.Enums.Action;
@@ -12,7 +14,8 @@ namespace ChuckCore.Perform
     /// <summary>
     /// Reads and changes the content of a file as a file content pattern's RegexType says. The
     /// scan counts the findings (FileContentStateFactory), the REPLACE_REGEXES action changes
-    /// them (AutoUpdate).
+    /// them (AutoUpdate). Each type but REGULAR_EXPRESSION has its own file here that says what
+    /// its findings are; the Windows ones read Windows' own records and throw where there are none.
     /// </summary>
     internal static partial class FileContentInterpreter
     {
@@ -26,6 +29,20 @@ namespace ChuckCore.Perform
             {
                 case RegexFileInterpreterType.REGULAR_EXPRESSION:
                     return Inverted(pattern, new Regex(pattern.ContentRegex).Matches(ReadText(path).Text).Count);
+                case RegexFileInterpreterType.INI_FILE:
+                    return Inverted(pattern, IniFindings(pattern, new IniFileParser(ReadText(path).Text)).Count);
+                case RegexFileInterpreterType.SQLITE_DATABASE:
+                    return Inverted(pattern, CountSqliteFindings(pattern, path));
+                case RegexFileInterpreterType.OFFICE_FILE_METADATA_CLEANER:
+                    return Inverted(pattern, CountOfficeFindings(pattern, path));
+                case RegexFileInterpreterType.WINDOWS_EVENT_LOGS_CLEANER:
+                    return Inverted(pattern, CountEventLogFindings(pattern, path));
+                case RegexFileInterpreterType.WINDOWS_RESORE_POINTS_CLEANER:
+                    return Inverted(pattern, RestorePointFindings(pattern).Count);
+                case RegexFileInterpreterType.WINDOWS_INDEX_DAT_BROWSER_HISTORY_CONTENT_CLEANER:
+                    return Inverted(pattern, CountUrlHistoryFindings(pattern));
+                case RegexFileInterpreterType.WINDOWS_RECYCLE_BIN_CLEANER:
+                    return Inverted(pattern, new RecycleBin().GetCount());
                 default:
                     throw new NotSupportedException("File content type " + pattern.RegexType + " is not supported");
             }
@@ -53,8 +70,34 @@ namespace ChuckCore.Perform
                         WriteText(path, file.Encoding, text);
                     }
                     return changed;
+                case RegexFileInterpreterType.INI_FILE:
+                    return ChangeIniFindings(pattern, path);
+                case RegexFileInterpreterType.SQLITE_DATABASE:
+                    return ChangeSqliteFindings(pattern, path);
+                case RegexFileInterpreterType.OFFICE_FILE_METADATA_CLEANER:
+                    return ChangeOfficeFindings(pattern, path);
+                case RegexFileInterpreterType.WINDOWS_EVENT_LOGS_CLEANER:
+                    return ChangeEventLogFindings(pattern, path);
+                case RegexFileInterpreterType.WINDOWS_RESORE_POINTS_CLEANER:
+                    return ChangeRestorePointFindings(pattern);
+                case RegexFileInterpreterType.WINDOWS_INDEX_DAT_BROWSER_HISTORY_CONTENT_CLEANER:
+                    return ChangeUrlHistoryFindings(pattern);
+                case RegexFileInterpreterType.WINDOWS_RECYCLE_BIN_CLEANER:
+                    return ChangeRecycleBinFindings(pattern);
                 default:
                     throw new NotSupportedException("File content type " + pattern.RegexType + " is not supported");
+            }
+        }
+
+        /// <summary>
+        /// Windows' own records (event log entries, restore points, visited URLs, the recycle bin's
+        /// items) can only be deleted, not rewritten.
+        /// </summary>
+        private static void RequireDelete(CFileContentPattern pattern)
+        {
+            if (pattern.ReplaceRegexAction != Action.DELETE)
+            {
+                throw new NotSupportedException(pattern.RegexType + " findings can only be deleted");
             }
         }
 
