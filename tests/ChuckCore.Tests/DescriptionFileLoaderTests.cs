@@ -1,10 +1,8 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using ChuckCore.LoadSave;
 using ChuckCore.Model.Patterns;
-using ChuckCore.Patterns;
+using Ionic.Zip;
 using Xunit;
 
 namespace ChuckCore.Tests
@@ -28,6 +26,23 @@ namespace ChuckCore.Tests
             Assert.Same(file, loader.Patterns.OfType<CFileContentPattern>().Single().ParentFilePattern);
             CGroup group = loader.Patterns.OfType<CGroup>().Single(g => g.Name == "Delete");
             Assert.Contains(file, loader.GroupPatternMapping.GetPatternsForGroup(group));
+        }
+
+        [Fact]
+        public void LoadsTheZippedFormFirst()
+        {
+            string dir = TestFiles.NewDirectory();
+            string xml = Path.Combine(dir, "written.xml");
+            TestFiles.WriteDescription(xml, TestFiles.SamplePatterns());
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddFile(xml, string.Empty);
+                zip.Save(Path.Combine(dir, "patterns.*"));
+            }
+
+            DescriptionFileLoader loader = new DescriptionFileLoader(Path.Combine(dir, "patterns.xml"));
+
+            Assert.Equal("Logs", loader.Patterns.OfType<CFilePattern>().Single().Name);
         }
     }
 }
