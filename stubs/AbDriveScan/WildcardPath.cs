@@ -10,11 +10,11 @@ namespace AbDriveScan
 
         internal static Regex ToRegex(string wildcard)
         {
-            string pattern = Regex.Escape(wildcard.TrimEnd(Separators))
+            // Separators first, so the classes that stand for the wildcards aren't changed again.
+            string pattern = Regex.Escape(wildcard.TrimEnd(Separators).Replace('\\', '/'))
+                .Replace("/", @"[\\/]")
                 .Replace(@"\*", @"[^\\/]*")
-                .Replace(@"\?", @"[^\\/]")
-                .Replace(@"\\", @"[\\/]")
-                .Replace("/", @"[\\/]");
+                .Replace(@"\?", @"[^\\/]");
             return new Regex("^" + pattern + "$", RegexOptions.IgnoreCase);
         }
 
