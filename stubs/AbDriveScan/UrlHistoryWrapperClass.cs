@@ -1,6 +1,6 @@
 // Stand-in for the AbDriveScan library's URL history wrapper: clears the Windows URL history
-// through the shell's UrlHistory COM class. Where that class does not exist (any system but
-// Windows) creating it throws, and the caller logs the failure.
+// through the shell's UrlHistory COM class. On any system but Windows it throws, and the caller
+// logs the failure.
 using System;
 using System.Runtime.InteropServices;
 
@@ -12,6 +12,11 @@ namespace AbDriveScan
 
         public static void ClearEntrieList()
         {
+            // Mono aborts, instead of throwing, when asked for a COM class it can't have.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                throw new PlatformNotSupportedException("The URL history exists only on Windows");
+            }
             Type type = Type.GetTypeFromCLSID(UrlHistoryClassId, true);
             object history = Activator.CreateInstance(type);
             try

@@ -124,8 +124,8 @@ namespace ChuckCore.Model
 
             try
             {
-                // A leading backslash is stripped before the drive letter and colon are prefixed.
-                var fullName = Disk.DriveLetter + @":" + (_path.StartsWith(@"\") ? _path.Substring(1) : _path);
+                // A leading backslash is stripped before the drive root, such as "c:\", is prefixed.
+                var fullName = Disk.DriveLetter + @":\" + (_path.StartsWith(@"\") ? _path.Substring(1) : _path);
 
                 if (!Directory.Exists(fullName))
                 {
@@ -157,7 +157,7 @@ namespace ChuckCore.Model
 
         public override string GetName()
         {
-            string fullName = Disk.DriveLetter + @":" + (_path.StartsWith(@"\") ? _path.Substring(1) : _path);
+            string fullName = Disk.DriveLetter + @":\" + (_path.StartsWith(@"\") ? _path.Substring(1) : _path);
             return fullName;
         }
 
