@@ -13,17 +13,13 @@ namespace AbDriveScan
     public class DriveScanner
     {
         private const string IndexFileName = "driveindex.txt";
-        private readonly ErrorHandler _errorHandler;
         private readonly string _databaseDirectory;
-        private readonly bool _indexFileContents;
         private List<Info> _index;
         private volatile bool _aborted;
 
         public DriveScanner(ErrorHandler errorHandler, string databaseDirectory, bool indexFileContents)
         {
-            _errorHandler = errorHandler;
             _databaseDirectory = databaseDirectory;
-            _indexFileContents = indexFileContents;
         }
 
         public event Action<CreatingDatabaseEventArgs> NumberOfFilesScannedChanged;

@@ -5,8 +5,5 @@ namespace AbLogger
 {
     public class FatalExecutionEngineException : Exception
     {
-        public FatalExecutionEngineException(string message) : base(message)
-        {
-        }
     }
 }

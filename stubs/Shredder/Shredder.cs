@@ -11,8 +11,7 @@ namespace Shredder
         public enum DeleteMethods
         {
             Deletion,
-            Zeros,
-            Random
+            Zeros
         }
 
         public delegate bool DeleteFileCallback(string fileName);
@@ -88,9 +87,9 @@ namespace Shredder
                         continue;
                     }
                     File.SetAttributes(file, FileAttributes.Normal);
-                    if (method != DeleteMethods.Deletion)
+                    if (method == DeleteMethods.Zeros)
                     {
-                        Overwrite(file, method, passes);
+                        Overwrite(file, passes);
                     }
                     File.Delete(file);
                 }
@@ -114,9 +113,8 @@ namespace Shredder
             updateProgressCallback(-1);
         }
 
-        private static void Overwrite(string file, DeleteMethods method, int passes)
+        private static void Overwrite(string file, int passes)
         {
-            System.Random random = new System.Random();
             using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.None))
             {
                 long length = stream.Length;
@@ -127,10 +125,6 @@ namespace Shredder
                     long left = length;
                     while (left > 0)
                     {
-                        if (method == DeleteMethods.Random)
-                        {
-                            random.NextBytes(buffer);
-                        }
                         int count = (int)System.Math.Min(buffer.Length, left);
                         stream.Write(buffer, 0, count);
                         left -= count;

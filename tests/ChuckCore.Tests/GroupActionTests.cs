@@ -99,6 +99,19 @@ namespace ChuckCore.Tests
             Assert.Contains(state, Group(performer, "Done").States);
         }
 
+        /// <summary>
+        /// The delete above falls back to a plain delete when shredding fails; this one doesn't.
+        /// </summary>
+        [Fact]
+        public void ShredderDeletesTheFile()
+        {
+            ActionPerformer performer = Load(TestFiles.SamplePatterns(), Action.DELETE);
+            string path = Path.Combine(TestFiles.NewDirectory(), "a.log");
+
+            Assert.True(NewFile(performer, path, "alpha").DeleteWithShredder(DeleteMethods.Zeros, new object()));
+            Assert.False(File.Exists(path));
+        }
+
         [Fact]
         public void ReplaceRegexesRewritesTheFiles()
         {
