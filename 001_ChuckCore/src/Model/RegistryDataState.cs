@@ -33,5 +33,10 @@ namespace ChuckCore.Model
         {
             return GetSimpleName();
         }
+
+        public override bool IsBlacklisted(System.Collections.Generic.IDictionary<long, bool> ignoredPatternIds)
+        {
+            return _registryDataPattern.ParentRegistryKey.IsBlacklisted(ignoredPatternIds);
+        }
     }
 }

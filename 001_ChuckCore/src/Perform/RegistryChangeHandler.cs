@@ -38,19 +38,19 @@ namespace ChuckCore.Perform
             List<RegistryKeyState> foundKeys = _registryKeyStates.Where(e => e.RegistryKeyPattern == keyPattern).ToList();
             if (foundKeys.Count == 0)
             {
-                ChangeValue(keyPattern.RegistryKeyRegex.GetKey(true, pattern.CreateKeyIfItDoesntExist), pattern);
+                ChangeValue(keyPattern.RegistryKeyRegex.GetKey(true, pattern.CreateKeyIfItDoesntExist), pattern, keyPattern.RegistryValueName);
             }
             RegistryKey baseKey = RegistryHives.GetBaseKey(keyPattern.RegistryHive);
             foreach (RegistryKeyState keyState in foundKeys)
             {
-                // The scan opened the key read-only.
-                ChangeValue(baseKey.OpenSubKey(RegistryHives.GetRegistrySubkey(keyState.Key), true), pattern);
+                // The scan opened the key read-only. A found value state names its value itself
+                // (the pattern's name may hold a '*').
+                ChangeValue(baseKey.OpenSubKey(RegistryHives.GetRegistrySubkey(keyState.Key), true), pattern, keyState.ValueName ?? keyPattern.RegistryValueName);
             }
         }
 
-        private static void ChangeValue(RegistryKey key, CRegistryDataPattern pattern)
+        private static void ChangeValue(RegistryKey key, CRegistryDataPattern pattern, string valueName)
         {
-            string valueName = pattern.ParentRegistryKey.RegistryValueName;
             if (key == null)
             {
                 throw new InvalidOperationException("The registry key of " + pattern.ParentRegistryKey + " could not be opened");

@@ -11,7 +11,7 @@ namespace ChuckCore.Perform.BackupTool
 {
     /// <summary>
     /// Saves the files into one zip archive, encrypted with WinZip AES-256 when a password is set
-    /// and split into parts of at most maxSize bytes when a size is given.
+    /// and split into parts of at most maxSize bytes when a size below long.MaxValue is given.
     /// </summary>
     public class DotNetZipBackup : IBackup
     {
@@ -64,7 +64,9 @@ namespace ChuckCore.Perform.BackupTool
                         zip.Password = UserDefinedPassword;
                         zip.Encryption = EncryptionAlgorithm.WinZipAes256;
                     }
-                    if (maxSize > 0)
+                    // long.MaxValue stands for no limit: a split archive starts with a marker
+                    // that not every zip reader takes.
+                    if (maxSize > 0 && maxSize < long.MaxValue)
                     {
                         zip.MaxOutputSegmentSize64 = maxSize;
                     }
