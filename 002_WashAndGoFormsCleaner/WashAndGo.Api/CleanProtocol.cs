@@ -78,7 +78,7 @@ namespace WashAndGo.Api
             {
                 lines.Add("");
                 lines.Add("Cleaned: " + category.Key);
-                lines.AddRange(category.Select(e => "    " + (e.GetSimpleName() ?? e.ToString())));
+                lines.AddRange(category.Select(e => "    " + Search.NameOf(e)));
             }
             AddList(lines, "Files not deleted:", _cleaner.NotDeletedFiles);
             AddList(lines, "Apps left out:", _cleaner.GetTempIgnoredNotes().Select(e => e.Name));

@@ -187,6 +187,15 @@ namespace WashAndGo.Api
         }
 
         /// <summary>
+        /// What a trace is called on screen and in the protocol; a registry value's own name tells
+        /// it apart from the others of its key.
+        /// </summary>
+        internal static string NameOf(AbstractState state)
+        {
+            return state is RegistryKeyState ? state.ToString() : state.GetSimpleName();
+        }
+
+        /// <summary>
         /// The categories of a pattern: its own, or those of the patterns it hangs on (a file
         /// pattern's directories, a content pattern's file, a registry data pattern's key).
         /// </summary>

@@ -28,7 +28,7 @@ namespace WashAndGo.Api.Results.ResultTree
         }
 
         public ResultTreeNode(AbstractState state)
-            : this(state.GetSimpleName() ?? state.ToString())
+            : this(Search.NameOf(state))
         {
         }
 
