@@ -22,7 +22,7 @@ namespace WashAndGo.Api
         /// <summary>
         /// The description file shipped beside the program.
         /// </summary>
-        internal static readonly string DescriptionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WashAndGo.xml");
+        internal static readonly string DescriptionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CleanerPatterns.xml");
 
         private readonly List<long> _temporaryBlacklistedIds = new List<long>();
 
