@@ -120,29 +120,12 @@ namespace WashAndGo.Api
         /// </summary>
         public IEnumerable<IResultTreeNode> GetTempIgnoredNotes()
         {
-            List<IResultTreeNode> nodes = new List<IResultTreeNode>();
-            if (_search.ResultsTree != null)
-            {
-                AddTempIgnoredNodes(_search.ResultsTree, nodes);
-            }
-            return nodes;
+            return Search.CategoryNodes(_search.ResultsTree).Where(e => _search.TemporaryBlacklistedIds.Contains(e.Id)).GroupBy(e => e.Id).Select(e => e.First()).ToList();
         }
 
         public CleanProtocol CreateCleanProtocol()
         {
             return new CleanProtocol(this, _search);
-        }
-
-        private void AddTempIgnoredNodes(IResultTreeNode node, List<IResultTreeNode> nodes)
-        {
-            if (node.Id != 0 && _search.TemporaryBlacklistedIds.Contains(node.Id) && nodes.All(e => e.Id != node.Id))
-            {
-                nodes.Add(node);
-            }
-            foreach (IResultTreeNode child in node.Children)
-            {
-                AddTempIgnoredNodes(child, nodes);
-            }
         }
 
         private void Run()

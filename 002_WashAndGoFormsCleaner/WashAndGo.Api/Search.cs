@@ -132,11 +132,7 @@ namespace WashAndGo.Api
         /// </summary>
         public List<long> RemoveIdsNotFound(List<long> ids)
         {
-            List<long> found = new List<long>();
-            if (ResultsTree != null)
-            {
-                AddCategoryIds(ResultsTree, found);
-            }
+            HashSet<long> found = new HashSet<long>(CategoryNodes(ResultsTree).Select(e => e.Id));
             return ids.Where(found.Contains).ToList();
         }
 
@@ -170,9 +166,9 @@ namespace WashAndGo.Api
         internal Dictionary<long, bool> GetIgnoredIds()
         {
             Dictionary<long, bool> ignored = TemporaryBlacklistedIds.Distinct().ToDictionary(e => e, e => true);
-            if (ResultsTree != null)
+            foreach (IResultTreeNode node in CategoryNodes(ResultsTree).Where(e => !e.IsChecked).SelectMany(CategoryNodes))
             {
-                AddUncheckedIds(ResultsTree, false, ignored);
+                ignored[node.Id] = true;
             }
             return ignored;
         }
@@ -279,29 +275,17 @@ namespace WashAndGo.Api
             return category;
         }
 
-        private static void AddCategoryIds(IResultTreeNode node, List<long> ids)
+        /// <summary>
+        /// The category nodes at and below the node, depth first; none below null.
+        /// </summary>
+        internal static IEnumerable<IResultTreeNode> CategoryNodes(IResultTreeNode node)
         {
-            if (node.Id != 0)
+            if (node == null)
             {
-                ids.Add(node.Id);
+                return new IResultTreeNode[0];
             }
-            foreach (IResultTreeNode child in node.Children)
-            {
-                AddCategoryIds(child, ids);
-            }
-        }
-
-        private static void AddUncheckedIds(IResultTreeNode node, bool parentUnchecked, Dictionary<long, bool> ids)
-        {
-            bool isUnchecked = node.Id != 0 && (parentUnchecked || !node.IsChecked);
-            if (isUnchecked)
-            {
-                ids[node.Id] = true;
-            }
-            foreach (IResultTreeNode child in node.Children)
-            {
-                AddUncheckedIds(child, isUnchecked, ids);
-            }
+            IEnumerable<IResultTreeNode> below = node.Children.SelectMany(CategoryNodes);
+            return node.Id != 0 ? new[] { node }.Concat(below) : below;
         }
     }
 }
