@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ChuckCore.LoadSave;
@@ -11,6 +12,11 @@ namespace WashAndGo.Api
     /// </summary>
     public static class ApplicationIdHepler
     {
+        /// <summary>
+        /// The shipped description file, read once.
+        /// </summary>
+        private static readonly Lazy<DescriptionFileLoader> Loader = new Lazy<DescriptionFileLoader>(() => new DescriptionFileLoader(Search.DescriptionFile));
+
         public static List<long> ChromeIds()
         {
             return IdsOf("Google Chrome");
@@ -42,7 +48,7 @@ namespace WashAndGo.Api
         /// </summary>
         public static IEnumerable<long> RemoveIgnoredByCleaner(IEnumerable<long> ids)
         {
-            DescriptionFileLoader loader = new DescriptionFileLoader(Search.DescriptionFile);
+            DescriptionFileLoader loader = Loader.Value;
             Action[] cleanerActions = { Action.DELETE, Action.REPLACE_REGEXES, Action.CHANGE_REGISTRY_VALUES };
             HashSet<long> cleanedIds = new HashSet<long>(loader.Patterns.OfType<CGroup>()
                 .Where(e => cleanerActions.Contains(e.GroupAction))
@@ -58,8 +64,7 @@ namespace WashAndGo.Api
         /// </summary>
         private static List<long> IdsOf(string applicationName)
         {
-            DescriptionFileLoader loader = new DescriptionFileLoader(Search.DescriptionFile);
-            CCategoryPattern category = loader.Patterns.OfType<CCategoryPattern>().Single(e => e.ParentCategory == null && e.Name == applicationName);
+            CCategoryPattern category = Loader.Value.Patterns.OfType<CCategoryPattern>().Single(e => e.ParentCategory == null && e.Name == applicationName);
             return new[] { category }.Concat(category.RecursivelyGetChildCategories()).Select(e => e.Id).ToList();
         }
     }
