@@ -116,11 +116,13 @@ namespace WashAndGo.Api
         }
 
         /// <summary>
-        /// The categories of the result tree that this cleaning leaves alone for now.
+        /// The programs (top categories below a group) that this cleaning leaves alone for now, each
+        /// once: those at or below which a temporarily blacklisted category lies.
         /// </summary>
         public IEnumerable<IResultTreeNode> GetTempIgnoredNotes()
         {
-            return Search.CategoryNodes(_search.ResultsTree).Where(e => _search.TemporaryBlacklistedIds.Contains(e.Id)).GroupBy(e => e.Id).Select(e => e.First()).ToList();
+            IEnumerable<IResultTreeNode> programs = (_search.ResultsTree?.Children ?? new IResultTreeNode[0]).SelectMany(e => e.Children).Where(e => e.Id != 0);
+            return programs.Where(e => Search.CategoryNodes(e).Any(c => _search.TemporaryBlacklistedIds.Contains(c.Id))).GroupBy(e => e.Id).Select(e => e.First()).ToList();
         }
 
         public CleanProtocol CreateCleanProtocol()

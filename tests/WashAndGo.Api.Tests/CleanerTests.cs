@@ -92,12 +92,13 @@ namespace WashAndGo.Api.Tests
         [Fact]
         public void TemporaryBlacklistedBrowserIsLeftAlone()
         {
-            _search.TemporaryBlacklistedIds.AddRange(ApplicationIdHepler.InternetExplorerIds());
+            // As the cleaner screen fills the list for a running browser.
+            _search.TemporaryBlacklistedIds.AddRange(_search.RemoveIdsNotFound(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.InternetExplorerIds()).ToList()));
             Cleaner cleaner = _search.CreateClean(DeleteMethods.Deletion);
 
             Clean(cleaner);
 
-            Assert.Contains("Internet Explorer", cleaner.GetTempIgnoredNotes().Select(e => e.Name));
+            Assert.Equal(new[] { "Internet Explorer" }, cleaner.GetTempIgnoredNotes().Select(e => e.Name));
             Assert.Equal(0, cleaner.TracesToBeDeletedCount);
             Assert.Equal(TypedAddresses.Count, TypedAddresses.Remaining());
         }
