@@ -111,9 +111,9 @@ namespace ChuckCore.Model.Patterns
             IEnumerable<CGroup> groups;
             lock (_lockObject)
             {
-                // The live internal list is returned, so callers see later changes and read it
-                // outside the lock.
-                groups = _patternGroupMapping.ContainsKey(pattern) ? _patternGroupMapping[pattern] : new List<CGroup>();
+                // A copy made under the lock is returned, so callers may read it while the mapping
+                // changes.
+                groups = _patternGroupMapping.ContainsKey(pattern) ? new List<CGroup>(_patternGroupMapping[pattern]) : new List<CGroup>();
             }
             return groups;
         }
@@ -160,8 +160,13 @@ namespace ChuckCore.Model.Patterns
 
         public void Merge(GroupPatternMapping otherGroupPatternMapping)
         {
-            // The other mapping is read without taking its lock.
-            foreach (var cGroup in otherGroupPatternMapping._groupPatternMapping)
+            // The other mapping is copied under its lock, then added under this one's.
+            Dictionary<CGroup, List<CPattern>> otherMapping;
+            lock (otherGroupPatternMapping._lockObject)
+            {
+                otherMapping = otherGroupPatternMapping._groupPatternMapping.ToDictionary(e => e.Key, e => e.Value.ToList());
+            }
+            foreach (var cGroup in otherMapping)
             {
                 foreach (var pattern in cGroup.Value)
                 {
@@ -185,13 +190,15 @@ namespace ChuckCore.Model.Patterns
             }
             oldGroup.PatternIds.Remove(pattern.Id);
             AddMapping(newGroup, pattern);
-            if (newGroup.Patterns != null)
+            // As in AddPattern, a pattern already in the group is not listed twice.
+            if (newGroup.Patterns != null && !newGroup.Patterns.Contains(pattern))
             {
                 newGroup.Patterns.Add(pattern);
             }
-            // This Add has no duplicate check, unlike AddPattern, so moving a pattern into a group
-            // that already holds it lists it twice.
-            newGroup.PatternIds.Add(pattern.Id);
+            if (!newGroup.PatternIds.Contains(pattern.Id))
+            {
+                newGroup.PatternIds.Add(pattern.Id);
+            }
         }
     }
 }

@@ -232,6 +232,8 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 // Waits at most 15000 ms (15 seconds); after that the lock is released even if
                 // shredding is still running.
                 m_oShreddingflag.WaitOne(15000);
+                // The shredder ran on this thread, so no callback sets the flag any more.
+                m_oShreddingflag.Close();
             }
         }
 
@@ -259,6 +261,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 // because the last listed file was shredded or because progress reported a
                 // negative value.
                 m_oShreddingflag.WaitOne();
+                m_oShreddingflag.Close();
                 // Runs after the wait, so any file still on disk at this point is treated as not
                 // removed.
                 this.VerifyDeletion();
@@ -279,17 +282,16 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 // arrive after DeleteSelectedStates has returned and in any order.
                 System.Threading.ThreadPool.QueueUserWorkItem((passedObjectArgs) =>
                 {
-                    // The counter is incremented once per path here, while DeleteFileCallback
-                    // increments it once per state.
-                    lock (m_PassedCompletedIncrementingLock)
-                        ++this.m_iCompletedFilesCount;
-                    // The count passed in each event is read outside the lock, so another work
-                    // item may already have raised it.
+                    // The counter is incremented once per state, as in DeleteFileCallback, and the
+                    // count each event carries is taken under the lock.
                     foreach (IDeletableState fileState in state.Value)
                     {
+                        int completedFilesCount;
+                        lock (m_PassedCompletedIncrementingLock)
+                            completedFilesCount = ++this.m_iCompletedFilesCount;
                         FileStateDeleterEventArgs deleterEventArgs = new FileStateDeleterEventArgs(this.m_PassedStatesCollection, 
                             fileState, 
-                            this.m_iCompletedFilesCount,
+                            completedFilesCount,
                             this.m_oSelectedDiskGroup,
                             this.m_oSelectedRegistryGroup,
                             this.m_oSelectedFileTypeGroup,
