@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ChuckCore.LoadSave;
@@ -26,6 +27,27 @@ namespace ChuckCore.Tests
             Assert.Same(file, loader.Patterns.OfType<CFileContentPattern>().Single().ParentFilePattern);
             CGroup group = loader.Patterns.OfType<CGroup>().Single(g => g.Name == "Delete");
             Assert.Contains(file, loader.GroupPatternMapping.GetPatternsForGroup(group));
+        }
+
+        /// <summary>
+        /// A directory taken out of its category stays out of it once saved and loaded; a content
+        /// pattern taken off its file pattern has no file to ask whether it is blacklisted.
+        /// </summary>
+        [Fact]
+        public void RemovedReferencesStayRemoved()
+        {
+            List<CPattern> patterns = TestFiles.SamplePatterns();
+            CCategoryPattern category = patterns.OfType<CCategoryPattern>().Single();
+            patterns.OfType<CDirectoryPattern>().Single().RemoveReferences(category);
+            CFileContentPattern content = patterns.OfType<CFileContentPattern>().Single();
+            content.RemoveReferences(content.ParentFilePattern);
+            string path = Path.Combine(TestFiles.NewDirectory(), "patterns.xml");
+            TestFiles.WriteDescription(path, patterns);
+
+            DescriptionFileLoader loader = new DescriptionFileLoader(path);
+
+            Assert.Null(loader.Patterns.OfType<CDirectoryPattern>().Single().Category);
+            Assert.False(content.IsBlacklisted(new Dictionary<long, bool> { { category.Id, true } }));
         }
 
         [Fact]

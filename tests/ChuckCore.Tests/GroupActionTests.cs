@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ChuckCore.CModel.Enums;
 using ChuckCore.Model;
 using ChuckCore.Model.Datatypes;
@@ -65,7 +67,9 @@ namespace ChuckCore.Tests
             string dir = TestFiles.NewDirectory();
             FileState saved = NewFile(performer, Path.Combine(dir, "a.log"), "alpha");
             FileState missing = NewFile(performer, Path.Combine(dir, "gone.log"));
-            Group(performer, "Action").States.AddRange(new AbstractState[] { saved, missing });
+            // Its file is saved for the content finding alone and is no state of the group.
+            FileContentState contentOnly = new FileContentState(performer.Patterns.OfType<CFileContentPattern>().Single(), NewFile(performer, Path.Combine(dir, "c.log"), "secret"), 1);
+            Group(performer, "Action").States.AddRange(new AbstractState[] { saved, missing, contentOnly });
             performer.BackupDestionationDirectory = new DirectoryInfo(dir);
             performer.BackupUserDefinedPassword = "pw";
 
@@ -73,7 +77,7 @@ namespace ChuckCore.Tests
 
             using (ZipFile zip = ZipFile.Read(Directory.GetFiles(dir, "*.zip").Single()))
             {
-                ZipEntry entry = zip.Single();
+                ZipEntry entry = zip.Single(e => e.FileName.EndsWith("a.log"));
                 Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
                 MemoryStream content = new MemoryStream();
                 entry.ExtractWithPassword(content, "pw");
@@ -81,6 +85,26 @@ namespace ChuckCore.Tests
             }
             Assert.Contains(saved, Group(performer, "Done").States);
             Assert.Contains(missing, Group(performer, "Failed").States);
+            Assert.Contains(contentOnly, Group(performer, "Done").States);
+            Assert.DoesNotContain(contentOnly.FileState, Group(performer, "None").States);
+        }
+
+        /// <summary>
+        /// A backup group run before any scan has nothing to save and doesn't hold up the delete
+        /// after the scan.
+        /// </summary>
+        [Fact]
+        public void BackupBeforeAnyScanLetsTheDeleteRun()
+        {
+            List<CPattern> patterns = TestFiles.SamplePatterns();
+            patterns.Add(new CGroup("Backup", null) { GroupAction = Action.BACKUP });
+            ActionPerformer performer = New(patterns, false);
+
+            performer.ExecuteGroup(new object(), Group(performer, "Backup"));
+            performer.Execute(new object());
+            Task delete = Task.Run(() => performer.ExecuteGroup(new object(), Group(performer, "Delete")));
+
+            Assert.True(delete.Wait(10000));
         }
 
         [Theory]
@@ -112,6 +136,45 @@ namespace ChuckCore.Tests
             Assert.False(File.Exists(path));
         }
 
+        /// <summary>
+        /// Run asynchronously, the delete still shreds: it waits for the shredder lock.
+        /// </summary>
+        [Fact]
+        public void AsyncDeleteShredsWithTheGivenMethod()
+        {
+            ActionPerformer performer = Load(TestFiles.SamplePatterns(), Action.DELETE);
+            string path = Path.Combine(TestFiles.NewDirectory(), "a.log");
+            Group(performer, "Action").States.Add(NewFile(performer, path, "alpha"));
+            ManualResetEvent finished = new ManualResetEvent(false);
+            performer.ActionFinished += step => { if (step == ActionStep.DELETING_FILES) finished.Set(); };
+            object shredderLock = new object();
+
+            lock (shredderLock)
+            {
+                performer.ExecuteGroupAsync(shredderLock, Group(performer, "Action"), DeleteMethods.Zeros);
+                Assert.False(finished.WaitOne(2000));
+                Assert.True(File.Exists(path));
+            }
+
+            Assert.True(finished.WaitOne(10000));
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public void StatesMoveBetweenTwoGroupsBothWaysAtOnce()
+        {
+            CGroup first = new CGroup("First", null);
+            CGroup second = new CGroup("Second", null);
+            DiskState disk = new DiskState('c', null, ThreeStateBoolean.UNDEFINED, null);
+            FileState one = new FileState(new FileInfo("one"), disk, null, null, false);
+            FileState two = new FileState(new FileInfo("two"), disk, null, null, false);
+
+            Task forth = Task.Run(() => { for (int i = 0; i < 1000000; i++) CGroup.MoveStateToNewGroup(one, first, second); });
+            Task back = Task.Run(() => { for (int i = 0; i < 1000000; i++) CGroup.MoveStateToNewGroup(two, second, first); });
+
+            Assert.True(Task.WaitAll(new[] { forth, back }, 20000));
+        }
+
         [Fact]
         public void ReplaceRegexesRewritesTheFiles()
         {
@@ -134,7 +197,8 @@ namespace ChuckCore.Tests
 
         /// <summary>
         /// Writes a value at a literal path (key created), removes a value from the keys the scan
-        /// found, and fails on a missing key that may not be created.
+        /// found (under HKEY_CURRENT_USER and HKEY_USERS), and fails on a missing key that may not
+        /// be created.
         /// </summary>
         [Fact]
         public void ChangeRegistryValuesWritesAndRemovesValues()
@@ -146,17 +210,22 @@ namespace ChuckCore.Tests
                 {
                     found.SetValue("Val", "old");
                 }
+                using (RegistryKey found = Registry.Users.CreateSubKey(basePath + @"\Found"))
+                {
+                    found.SetValue("Val", "old");
+                }
                 CCategoryPattern category = new CCategoryPattern("Reg", null);
                 Func<string, CRegistryPattern> key = path => new CRegistryPattern(path, new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, basePath + path), "Val") { Category = category };
                 CRegistryPattern anyKey = key(@"\*");
                 CRegistryPattern newKey = key(@"\New");
                 CRegistryPattern missingKey = key(@"\Missing");
+                CRegistryPattern usersKey = new CRegistryPattern("Users", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_USERS, basePath + @"\*"), "Val") { Category = category };
                 Func<string, CRegistryPattern, Action, bool, CRegistryDataPattern> data = (name, parent, action, create) =>
                     new CRegistryDataPattern(name, parent, RegistryValueKind.DWord, action, null, "42", create, false, new List<long>(), new List<long>());
-                List<CPattern> patterns = new List<CPattern> { category, anyKey, newKey, missingKey, data("Set", newKey, Action.CHANGE_REGISTRY_VALUES, true), data("Remove", anyKey, Action.DELETE, false), data("Fail", missingKey, Action.CHANGE_REGISTRY_VALUES, false) };
-                ActionPerformer performer = Load(patterns, Action.CHANGE_REGISTRY_VALUES, anyKey);
+                List<CPattern> patterns = new List<CPattern> { category, anyKey, newKey, missingKey, data("Set", newKey, Action.CHANGE_REGISTRY_VALUES, true), data("Remove", anyKey, Action.DELETE, false), data("Fail", missingKey, Action.CHANGE_REGISTRY_VALUES, false), usersKey, data("RemoveUsers", usersKey, Action.DELETE, false) };
+                ActionPerformer performer = Load(patterns, Action.CHANGE_REGISTRY_VALUES, anyKey, usersKey);
                 CGroup group = Group(performer, "Action");
-                Assert.Single(group.States.GetListOfType<RegistryKeyState>());
+                Assert.Equal(2, group.States.GetListOfType<RegistryKeyState>().Count);
                 Dictionary<string, RegistryDataState> states = performer.Patterns.OfType<CRegistryDataPattern>().ToDictionary(e => e.Name, e => new RegistryDataState(e));
                 group.States.AddRange(states.Values);
 
@@ -164,14 +233,17 @@ namespace ChuckCore.Tests
 
                 Assert.Equal(42, Registry.CurrentUser.OpenSubKey(basePath + @"\New").GetValue("Val"));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(basePath + @"\Found").GetValue("Val"));
+                Assert.Null(Registry.Users.OpenSubKey(basePath + @"\Found").GetValue("Val"));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(basePath + @"\Missing"));
                 Assert.Contains(states["Set"], Group(performer, "Done").States);
                 Assert.Contains(states["Remove"], Group(performer, "Done").States);
+                Assert.Contains(states["RemoveUsers"], Group(performer, "Done").States);
                 Assert.Contains(states["Fail"], Group(performer, "Failed").States);
             }
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(basePath, false);
+                Registry.Users.DeleteSubKeyTree(basePath, false);
             }
         }
 
@@ -193,6 +265,27 @@ namespace ChuckCore.Tests
 
             ActionStep[] groupSteps = { ActionStep.DELETING_FILES, ActionStep.CHANGING_REGISTRY_VALUES, ActionStep.REPLACING_FILE_CONTENTS };
             Assert.Equal(new[] { ActionStep.CHANGING_REGISTRY_VALUES, ActionStep.REPLACING_FILE_CONTENTS, ActionStep.DELETING_FILES }, started.Where(groupSteps.Contains).ToArray());
+        }
+
+        [Fact]
+        public void AbortDuringTheScanStopsTheGroupActions()
+        {
+            ActionPerformer performer = New(new List<CPattern> { new CGroup("Delete", null) { GroupAction = Action.DELETE } }, true);
+            performer.InvokeEventsSynchronus = true;
+            List<ActionStep> started = new List<ActionStep>();
+            performer.ActionStarted += step =>
+            {
+                started.Add(step);
+                if (step == ActionStep.SCANNING_FOR_FILES)
+                {
+                    performer.Abort();
+                }
+            };
+
+            performer.Execute(new object());
+
+            Assert.Contains(ActionStep.SCANNING_FOR_FILES, started);
+            Assert.DoesNotContain(ActionStep.DELETING_FILES, started);
         }
     }
 }

@@ -24,12 +24,15 @@ namespace ChuckCore.Tests
         {
             CRegistryPattern keys = Pattern(@"\App*", null);
             CRegistryPattern values = Pattern(@"\AppOne", "U*");
+            // A path in lower case, as the factory's extra Microsoft search writes it.
+            CRegistryPattern lowerCase = new CRegistryPattern("Reg", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath.ToLowerInvariant() + @"\else"), null);
             try
             {
-                CGroup group = Scan(new List<CPattern> { keys, values });
+                CGroup group = Scan(new List<CPattern> { keys, values, lowerCase });
 
                 List<string> found = group.States.GetListOfType<RegistryKeyState>().Select(e => e.ToString().ToLowerInvariant()).ToList();
-                Assert.Equal(3, found.Count);
+                Assert.Equal(4, found.Count);
+                Assert.Contains(found, e => e.EndsWith(@"\else"));
                 Assert.Contains(found, e => e.EndsWith(@"\appone"));
                 Assert.Contains(found, e => e.EndsWith(@"\apptwo"));
                 Assert.Contains(found, e => e.EndsWith("->url\"http://example.org/a\""));

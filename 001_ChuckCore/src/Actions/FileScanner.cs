@@ -283,7 +283,7 @@ namespace ChuckCore.Actions
                 {
                     return new List<string>();
                 }
-                return driveScanner.GetDirectories(searchPath).Select(d => d.Path).ToList();
+                return FindDirectoriesOnDisk(searchPath).Select(d => d.Path).ToList();
             }
         }
 
@@ -304,9 +304,10 @@ namespace ChuckCore.Actions
                 try
                 {
                     string parentName = new FileInfo(directoryName).DirectoryName;
-                    // A directory is skipped when its parent is already in the list, so nested
-                    // matches under a directory that was already found are not reported twice.
-                    if (!directories.Any(d => d.Path.Equals(parentName)))
+                    // A directory is skipped when it or its parent is already in the list, so
+                    // neither its other files nor nested matches under a directory that was
+                    // already found report it twice.
+                    if (!directories.Any(d => d.Path.Equals(parentName) || d.Path.Equals(directoryName)))
                     {
                         directories.Add(new Info { EntryType = EntryType.Directory, Path = directoryName });
                     }
@@ -370,8 +371,8 @@ namespace ChuckCore.Actions
                 if (!isBroadSearch && hasIndex && !ContainsWildcard(searchPath) && !ContainsWildcard(fileName))
                 {
                     // The trailing separator is removed before Path.Combine joins the directory
-                    // and file name.
-                    if (searchPath.EndsWith(Settings.Resources.directorySeparator))
+                    // and file name, except after a drive ("c:\"), where "c:" would be relative.
+                    if (searchPath.EndsWith(Settings.Resources.directorySeparator) && !searchPath.EndsWith(Settings.Resources.driveSeparator))
                     {
                         searchPath = searchPath.Substring(0, searchPath.Length - 1);
                     }
@@ -525,7 +526,7 @@ namespace ChuckCore.Actions
                 + pattern.Replace(Settings.Resources.directorySeparator, Settings.Resources.escapedDirectorySeparator)
                     .Replace(Settings.Resources.dot, Settings.Resources.escapedDot)
                     .Replace(Settings.Resources.wildcardPattern, Settings.Resources.wildcardRegex)
-                    .Replace(Settings.Resources.singleCharWildcard, Settings.Resources.wildcardRegex)
+                    .Replace(Settings.Resources.singleCharWildcard, Settings.Resources.singleCharRegex)
                 + Settings.Resources.patternTerminator, RegexOptions.IgnoreCase);
             return directory.GetFiles().Where(f => regex.IsMatch(f.Name)).Select(f => f.FullName).ToList();
         }

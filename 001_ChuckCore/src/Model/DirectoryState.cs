@@ -319,15 +319,15 @@ namespace ChuckCore.Model
                 });
 
             // After the timeout this returns even though the deletion may still be pending or may
-            // fail later.
-            autoResetEvent.WaitOne(2000);
+            // fail later; the work item then still sets the handle, so it is only closed when the
+            // delete has finished.
+            if (autoResetEvent.WaitOne(2000)) autoResetEvent.Close();
         }
 
         public override bool CheckDataExists()
         {
-            // Tests the stored path as it is, without the drive letter that Delete and GetName
-            // prefix.
-            return _path != null && Directory.Exists(_path);
+            // Tests the rooted path on the state's drive, as Delete does.
+            return _path != null && Directory.Exists(GetName());
         }
 
         public override bool IsBlacklisted(IDictionary<long, bool> ignoredPatternIds)

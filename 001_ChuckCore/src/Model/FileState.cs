@@ -276,8 +276,9 @@ namespace ChuckCore.Model
                 }
             });
 
-            // The return value is ignored, so a timeout and a finished delete look the same here.
-            onProcessExited.WaitOne(timeToWait);
+            // A timeout and a finished delete look the same here. After a timeout the work item
+            // still sets the handle, so it is only closed when the delete has finished.
+            if (onProcessExited.WaitOne(timeToWait)) onProcessExited.Close();
             // Let's just wait 2 seconds..it should have been deleted by then..if not, forget it.
         }
 

@@ -30,9 +30,10 @@ namespace ChuckCore.Patterns
             }
             catch (System.Exception e)
             {
-                // Errors are shown in a message box rather than thrown, so callers cannot tell
-                // that serialization failed and the writer may hold partial XML.
+                // Errors are shown in a message box and thrown on, so callers see that the writer
+                // may hold partial XML.
                 MessageBox.Show(e + System.Environment.NewLine + e.StackTrace);
+                throw;
             }
         }
     }

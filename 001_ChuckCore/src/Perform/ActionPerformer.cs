@@ -166,11 +166,11 @@ namespace ChuckCore.Perform
         private void ExecuteBackupAction(CGroup cGroup)
         {
             ExecutionStarted(ActionStep.CREATING_BACKUP);
-            // With no scan results, this returns before the finished step is raised.
-            // CREATING_BACKUP then stays in the current actions, and later delete and replace
-            // actions wait on it forever.
+            // With no scan results there is nothing to save; the step is finished at once, so
+            // later delete and replace actions don't wait on it.
             if (_fileStates == null)
             {
+                ExcecutionFinished(ActionStep.CREATING_BACKUP);
                 return;
             }
             // Files that only carry content findings are backed up too, so their contents can be
@@ -258,9 +258,10 @@ namespace ChuckCore.Perform
             CGroup successGroup = backupTool.BackupGroup.MoveToGroupAfterSuccess;
             CGroup failGroup = backupTool.BackupGroup.MoveToGroupAfterFailure;
             CGroup nothingGroup = backupTool.BackupGroup.MoveToGroupAfterNoResult;
-            // Each backed-up file state goes to the success group if its name is among the saved
-            // files, to the failure group if its name failed, and otherwise to the no-result
-            // group. This includes states that are no longer in the backup group.
+            // Each backed-up file state of the backup group goes to the success group if its name
+            // is among the saved files, to the failure group if its name failed, and otherwise to
+            // the no-result group. Files saved only for their content findings stay where they
+            // are.
             foreach (FileState state in backupTool.FilesToBeSaved)
             {
                 var filename = state.FileName;
@@ -282,7 +283,7 @@ namespace ChuckCore.Perform
                         found = true;
                     }
                 }
-                if (!found)
+                if (!found && backupTool.BackupGroup.States.Contains(state))
                 {
                     CGroup.MoveStateToNewGroup(state, backupTool.BackupGroup, nothingGroup);
                 }
@@ -414,10 +415,10 @@ namespace ChuckCore.Perform
             ExecutionStarted(ActionStep.COMPLETE_PROCESS);
             try
             {
-                PatternsScanResult results = ScanSystemForPatterns(ignoredPatternIds);
-                // The stop flag is cleared only after scanning, so an Abort during the scan cuts
-                // the scan short but not the later group actions.
+                // The stop flag is cleared before scanning, so an Abort during the scan cuts short
+                // both the scan and the later group actions.
                 _isProcessStopped = false;
+                PatternsScanResult results = ScanSystemForPatterns(ignoredPatternIds);
 
                 _diskStates = results.DiskStates;
                 _directoryStates = results.DirectoryStates;
@@ -543,6 +544,7 @@ namespace ChuckCore.Perform
         public void Dispose()
         {
             InvokeDisposedEvent();
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -581,7 +583,7 @@ namespace ChuckCore.Perform
                     // again. The URI states are deleted first, then local files, then directories.
                     var fileStateQuery = fileStates.Where(e => e.IsUriState);
                     var fileStateQueryFalse = fileStates.Where(e => !e.IsUriState);
-                    foreach (IDeletableState state in fileStateQueryFalse)
+                    foreach (IDeletableState state in fileStates)
                     {
                         if (_isProcessStopped)
                         {
@@ -628,9 +630,9 @@ namespace ChuckCore.Perform
                             deletableFiles.Add(name, lstStates);
                         }
                     }
-                    // The progress denominator: distinct local file and directory names plus every
-                    // URI state. For example, 3 distinct paths and 2 URI states give 5.
-                    int numberOfStates = deletableFiles.Keys.Count + fileStateQuery.Count();
+                    // The progress denominator: distinct URI, local file and directory names. For
+                    // example, 3 distinct paths and 2 distinct URIs give 5.
+                    int numberOfStates = deletableFiles.Keys.Count;
                     foreach (IDeletableState state in fileStateQuery)
                     {
                         if (_isProcessStopped)
@@ -982,9 +984,7 @@ namespace ChuckCore.Perform
         /// <param name="deleteMethod">specifies how files should be deleted.</param>
         public void ExecuteGroupAsync(object synclock, CGroup cGroup, DeleteMethods deleteMethod = DeleteMethods.Deletion)
         {
-            // The deleteMethod argument is not passed on; the queued call always uses plain
-            // deletion.
-            ThreadPool.QueueUserWorkItem(e => ExecuteGroup(synclock, cGroup, DeleteMethods.Deletion, null));
+            ThreadPool.QueueUserWorkItem(e => ExecuteGroup(synclock, cGroup, deleteMethod, null));
         }
 
         /// <summary>
@@ -1349,8 +1349,7 @@ namespace ChuckCore.Perform
                 {
                     return;
                 }
-                // ++i is not atomic inside Parallel.ForEach, so the counter is only approximate.
-                ScanStatusChanged(state, size, ++i);
+                ScanStatusChanged(state, size, Interlocked.Increment(ref i));
                 ScanForRegistryData(state, registryKeys, lstDataStates, referencedKeys);
             });
             return lstDataStates;
@@ -1376,7 +1375,7 @@ namespace ChuckCore.Perform
                 {
                     return;
                 }
-                ScanStatusChanged(pattern, size, ++i);
+                ScanStatusChanged(pattern, size, Interlocked.Increment(ref i));
                 ScanFileContent(pattern, fileStates, lstState);
             });            
             return lstState;
@@ -1530,7 +1529,7 @@ namespace ChuckCore.Perform
                 {
                     return;
                 }
-                ScanStatusChanged(pattern, size, ++i);
+                ScanStatusChanged(pattern, size, Interlocked.Increment(ref i));
                 ScanFiles(pattern, diskStates, driveScanner, fileContentPatterns, lstDiskStates, lstStates);
             });
             directories = lstDiskStates;
@@ -2136,7 +2135,7 @@ namespace ChuckCore.Perform
             {
                 return;
             }
-            _systemScanStatus.NumberOfPerformedSeaches++;
+            Interlocked.Increment(ref _systemScanStatus.NumberOfPerformedSeaches);
             // Only the first regex and the first parent category are shown in the status.
             foreach (string regex in pattern.FileRegexes)
             {
@@ -2157,7 +2156,7 @@ namespace ChuckCore.Perform
             {
                 return;
             }
-            _systemScanStatus.NumberOfPerformedSeaches++;
+            Interlocked.Increment(ref _systemScanStatus.NumberOfPerformedSeaches);
             _systemScanStatus.ApplicationName = pattern.Category.Name;
             _systemScanStatus.AdditionalInfo = "Registry Entry " + pattern.Id;
         }

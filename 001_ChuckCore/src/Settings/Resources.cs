@@ -26,6 +26,7 @@ namespace ChuckCore.Settings
         internal const string repeatedSeparator = "\\\\";
         internal const string repeatedSeparatorPattern = "\\\\{2,}";
         internal const string singleCharWildcard = "?";
+        internal const string singleCharRegex = ".";
         internal const string wildcardPattern = "*";
         internal const string wildcardRegex = ".*";
 

@@ -22,17 +22,19 @@ namespace ChuckCore.Model.Datatypes
         /// </summary>
         HKEY_LOCAL_MACHINE,         // HKEY_LOCAL_MACHINE
         /// <summary>
-        /// KEY_USERS
+        /// HKEY_USERS (written KEY_USERS in description files)
         /// </summary>
-        KEY_USERS,                   // KEY_USERS
+        [System.Xml.Serialization.XmlEnum("KEY_USERS")]
+        HKEY_USERS,                  // HKEY_USERS
         /// <summary>
         /// HKEY_CURRENT_CONFIG
         /// </summary>
         HKEY_CURRENT_CONFIG,
         /// <summary>
-        /// PERFORMANCE_DATA
+        /// HKEY_PERFORMANCE_DATA (written PERFORMANCE_DATA in description files)
         /// </summary>
-        PERFORMANCE_DATA,
+        [System.Xml.Serialization.XmlEnum("PERFORMANCE_DATA")]
+        HKEY_PERFORMANCE_DATA,
         /// <summary>
         /// UNDEFINED
         /// </summary>

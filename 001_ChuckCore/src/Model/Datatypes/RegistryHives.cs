@@ -17,8 +17,8 @@ namespace ChuckCore.Model.Datatypes
                                                                                   RegistryHiveTypes.HKEY_CURRENT_CONFIG,
                                                                                   RegistryHiveTypes.HKEY_CURRENT_USER,
                                                                                   RegistryHiveTypes.HKEY_LOCAL_MACHINE,
-                                                                                  RegistryHiveTypes.KEY_USERS,
-                                                                                  RegistryHiveTypes.PERFORMANCE_DATA
+                                                                                  RegistryHiveTypes.HKEY_USERS,
+                                                                                  RegistryHiveTypes.HKEY_PERFORMANCE_DATA
                                                                               };
 
         /// <summary>
@@ -90,9 +90,9 @@ namespace ChuckCore.Model.Datatypes
                     return Registry.CurrentUser;
                 case RegistryHiveTypes.HKEY_LOCAL_MACHINE:
                     return Registry.LocalMachine;
-                case RegistryHiveTypes.KEY_USERS:
+                case RegistryHiveTypes.HKEY_USERS:
                     return Registry.Users;
-                case RegistryHiveTypes.PERFORMANCE_DATA:
+                case RegistryHiveTypes.HKEY_PERFORMANCE_DATA:
                     return Registry.PerformanceData;
                 default:
                     throw new NotImplementedException("The RegistryHive " + registryHive + " is not defined");
@@ -119,7 +119,7 @@ namespace ChuckCore.Model.Datatypes
                 RegistryKey baseKey = GetBaseKey(knownHiveType);
 
                 // retive the access key within the registry where the value is located
-                var accessKey = registryKey.Substring(hiveString.Length + 1);
+                var accessKey = registryKey.Length > hiveString.Length ? registryKey.Substring(hiveString.Length + 1) : string.Empty;
 
 
                 Match match = regexToRetriveKeyAndValue.Match(accessKey);
@@ -150,6 +150,7 @@ namespace ChuckCore.Model.Datatypes
                     break;
                 }
                 object regValue = key.GetValue(rValue);
+                key.Close();
                 if (regValue == null)
                 {
                     break;
@@ -179,12 +180,14 @@ namespace ChuckCore.Model.Datatypes
                 RegistryKey baseKey = GetBaseKey(knownHiveType);
 
                 // retive the access key within the registry where the value is located
-                var accessKey = registryKey.Substring(hiveString.Length + 1);
+                var accessKey = registryKey.Length > hiveString.Length ? registryKey.Substring(hiveString.Length + 1) : string.Empty;
 
 
                 // The whole remainder is treated as a key path; there is no value-name split here.
-                RegistryKey key = baseKey.OpenSubKey(accessKey);
-                return key != null;
+                using (RegistryKey key = baseKey.OpenSubKey(accessKey))
+                {
+                    return key != null;
+                }
             }
             return false;
         }

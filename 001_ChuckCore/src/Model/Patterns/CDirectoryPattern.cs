@@ -93,7 +93,7 @@ namespace ChuckCore.Model.Patterns
             var category = patternToBeRemoved as CCategoryPattern;
             if (category != null)
                 if (parentCategory != null && category == parentCategory)
-                    parentCategory = null;
+                    Category = null;
 
             var diskPattern = patternToBeRemoved as CDiskPattern;
 

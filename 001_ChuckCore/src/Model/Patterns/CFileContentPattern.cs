@@ -129,7 +129,7 @@ namespace ChuckCore.Model.Patterns
             if (ignoredPatternIds.Keys.Contains(Id))
                 return ignoredPatternIds[Id];
 
-            return filePattern.IsBlacklisted(ignoredPatternIds);
+            return filePattern != null && filePattern.IsBlacklisted(ignoredPatternIds);
         }
 
         public bool IsWhitelisted(IEnumerable<long> onlySearchThesePatterns)
@@ -137,7 +137,7 @@ namespace ChuckCore.Model.Patterns
             if (onlySearchThesePatterns == null)
                 return true;
 
-            return filePattern.IsWhitelisted(onlySearchThesePatterns);
+            return filePattern != null && filePattern.IsWhitelisted(onlySearchThesePatterns);
         }
     }
 }

@@ -259,11 +259,12 @@ namespace ChuckCore.Model.Patterns
             if (state == null) return;
             if (oldGroup == null) return;
             if (newGroup == null) return;
-            // Both lists are locked, old then new; two calls moving states in opposite directions
-            // can lock the pair in reverse order.
-            lock (oldGroup.States)
+            // Both lists are locked, the group with the lower Id first, so two calls moving states
+            // in opposite directions lock the pair in the same order.
+            CGroup firstLocked = oldGroup.Id <= newGroup.Id ? oldGroup : newGroup;
+            lock (firstLocked.States)
             {
-                lock (newGroup.States)
+                lock ((firstLocked == oldGroup ? newGroup : oldGroup).States)
                 {
                     oldGroup.States.Remove(state);
                     // The Contains check keeps a state from being listed twice in the target

@@ -15,12 +15,12 @@ namespace ChuckCore.Model.Patterns
             PatternType = type;
             lock (_lockObject)
             {
-                // If the clock has not passed the last issued Id, wait and read it again so Ids
-                // stay strictly increasing across threads.
-                while (Id <= _lastId)
+                // If the clock has not passed the last issued Id (the same tick, or a clock set
+                // back), the next Id after it is taken, so Ids stay strictly increasing across
+                // threads without waiting for the clock.
+                if (Id <= _lastId)
                 {
-                    Thread.Sleep(10);
-                    Id = System.DateTime.Now.Ticks;
+                    Id = _lastId + 1;
                 }
                 _lastId = Id;
             }

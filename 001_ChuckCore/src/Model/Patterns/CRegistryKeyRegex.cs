@@ -43,6 +43,7 @@ namespace ChuckCore.Model.Patterns
             RegistryKey registryKey = GetKey();
             // Gives the key's full name (hive plus path), not any value stored under it.
             var registryKeyValue = registryKey == null ? null : registryKey.ToString();
+            if (registryKey != null) registryKey.Close();
             return registryKeyValue;
         }
 

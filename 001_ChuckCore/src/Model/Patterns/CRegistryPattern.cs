@@ -98,22 +98,24 @@ namespace ChuckCore.Model.Patterns
         public void RemoveReferences(CPattern patternToBeRemoved)
         {
             var category = patternToBeRemoved as CCategoryPattern;
-            // Only the field is cleared here, so CategoryId keeps the old category's Id.
+            // Cleared through the setter, so CategoryId no longer names the removed category.
             if (category != null && Category != null && category == Category)
-                _category = null;
+                Category = null;
         }
 
         public string GetKeyValue()
         {
-            Microsoft.Win32.RegistryKey key = RegistryKeyRegex.GetKey();
-            if (key == null) return null;
-            // Returns the value's data as text; a missing key or missing value yields null, while
-            // a pattern with no value name throws.
-            if (RegistryValueName != null && !string.IsNullOrEmpty(RegistryValueName))
+            using (Microsoft.Win32.RegistryKey key = RegistryKeyRegex.GetKey())
             {
-                var registryValue = key.GetValue(RegistryValueName);
-                if (registryValue == null) return null;
-                return registryValue.ToString();
+                if (key == null) return null;
+                // Returns the value's data as text; a missing key or missing value yields null,
+                // while a pattern with no value name throws.
+                if (RegistryValueName != null && !string.IsNullOrEmpty(RegistryValueName))
+                {
+                    var registryValue = key.GetValue(RegistryValueName);
+                    if (registryValue == null) return null;
+                    return registryValue.ToString();
+                }
             }
             throw new System.Exception("Key name cannot be null");
         }

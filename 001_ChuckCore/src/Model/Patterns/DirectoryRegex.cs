@@ -113,9 +113,12 @@ namespace ChuckCore.Model.Patterns
             string dir = string.Empty;
             if (IsRegistryRegex)
             {
-                // A missing registry key or value makes dir null here, and the next append then
-                // gives just the file-system part.
+                // A missing registry key or value gives no directory at all.
                 dir = RegistryKeyRegex.GetKeyValue();
+                if (dir == null)
+                {
+                    return null;
+                }
             }
             if (IsFileSystemRegex)
             {

@@ -57,9 +57,16 @@ namespace ChuckCore.Model.Patterns
             }
             set
             {
-                // Only the computer list is cleared. The other lists keep their entries, so
-                // setting this property twice appends duplicates to them.
+                // Every list is cleared, so the lists hold just the patterns assigned last.
+                CGroups.Clear();
                 CComputerPatterns.Clear();
+                CCategoryPatterns.Clear();
+                CDiskPatterns.Clear();
+                CDirectoryPatterns.Clear();
+                CFilePatterns.Clear();
+                CRegistryPatterns.Clear();
+                CFileContentPatterns.Clear();
+                CRegistryDataPatterns.Clear();
 
                 // The type checks are tried in order and the first match wins. A pattern matching
                 // none of the types is dropped without notice.

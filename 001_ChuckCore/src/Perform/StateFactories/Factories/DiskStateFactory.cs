@@ -32,8 +32,8 @@ namespace ChuckCore.Perform.StateFactories.Factories
             this.InvokeScanStarted();
             List<char> diskNames = this.ResolveDiskNames();
            
-            // With no resolved names the scan finishes at once; otherwise no InvokeScanFinished
-            // call is made in this method.
+            // With no resolved names the scan finishes at once; otherwise it finishes once the
+            // states are built.
             if (diskNames.Count == 0)
             {
                 this.InvokeScanFinished();
@@ -87,6 +87,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 DiskState oDiskState = new DiskState(drive, deviceTypesDictionary[drive], writableStatusDictionary[drive],GetPattern);
                 AddState(oDiskState, true);
             }
+            this.InvokeScanFinished();
         }
 
         /// <summary>
@@ -138,15 +139,15 @@ namespace ChuckCore.Perform.StateFactories.Factories
         /// </returns>
         private ThreeStateBoolean IsWritableDrive(char driveLetter)
         {
-            // The seed is the current second (0-59), so at most 60 distinct test file names are
-            // possible; an existing file with that name is deleted first.
+            // The seed is the current second (0-59); while a file with the drawn name exists, the
+            // next name is drawn, so no existing file is touched.
             Random random = new Random(DateTime.Now.Second);
             string testFilePath = string.Concat(driveLetter, ":\\", random.Next(), ".tmp");
             try
             {
-                if (File.Exists(testFilePath))
+                while (File.Exists(testFilePath))
                 {
-                    File.Delete(testFilePath);
+                    testFilePath = string.Concat(driveLetter, ":\\", random.Next(), ".tmp");
                 }
                 using (FileStream fileStream = File.Create(testFilePath))
                 {

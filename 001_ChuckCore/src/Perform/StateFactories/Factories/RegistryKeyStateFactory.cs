@@ -51,8 +51,8 @@ namespace ChuckCore.Perform.StateFactories.Factories
             foreach (string keyRegex in keyRegexes)
             {
                 string trimmedRegex = keyRegex;
-                // Only strings beginning with lowercase "software" lose their first character.
-                trimmedRegex = trimmedRegex.StartsWith("software") ? trimmedRegex.Substring(1) : trimmedRegex;
+                // A leading backslash is dropped, so the first part names the first subkey.
+                trimmedRegex = trimmedRegex.StartsWith("\\") ? trimmedRegex.Substring(1) : trimmedRegex;
                 trimmedRegex = trimmedRegex.Replace(RegHives.RegExBackSlash, RegHives.RegExEscapedBackslash);
                 // After the escape replacement, each backslash-separated part is matched against
                 // one level of the key tree, starting at index 0.
@@ -94,6 +94,8 @@ namespace ChuckCore.Perform.StateFactories.Factories
                         RegistryKey newKey = key.OpenSubKey(subKey);
                         if (newKey == null) continue;
                         HandleSubHive(newKey, m_regExParts, index+1);
+                        // Only a key that matched the last part can be kept by a state.
+                        if (index + 1 < m_regExParts.Length) newKey.Close();
                             
                     }
                 }
@@ -102,6 +104,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
                     RegistryKey newKey = this.GetHardCopiedKey(key, regEx);
                     if (newKey == null) return;
                     HandleSubHive(newKey, m_regExParts, index+1);
+                    if (index + 1 < m_regExParts.Length) newKey.Close();
                 }
                        
             }
