@@ -65,13 +65,13 @@ namespace ChuckCore.Actions
         /// <summary>
         /// Initializes the directory scanner.
         /// </summary>
-        internal FileScanner(ErrorHandler i_ErrH, bool indexFileContents = false, bool indexDatabase = true)
+        internal FileScanner(ErrorHandler errorHandler, bool indexFileContents = false, bool indexDatabase = true)
         {
             isAborted = false;
 
             if (indexDatabase)
             {
-                driveScanner = new DriveScanner(i_ErrH, GlobalVariables.GetChuckDocumentsDirectory(), indexFileContents);
+                driveScanner = new DriveScanner(errorHandler, GlobalVariables.GetChuckDocumentsDirectory(), indexFileContents);
                 // The handler field is read once into a local, so a handler removed on another
                 // thread cannot cause a null call between the check and the call.
                 driveScanner.NumberOfFilesScannedChanged += (CreatingDatabaseEventArgs e) => { var handler = numberOfFilesScannedDelegate; if (handler != null) handler(e); };
@@ -144,9 +144,9 @@ namespace ChuckCore.Actions
         /// </returns>
         private static IEnumerable<string> GetArtifactsForOS()
         {
-            List<string> standards = FilePathHelper.ReplacePathPlaceholders(Settings.Resources.standardsL, DairyPathPartOptions.Everything);
-            standards.AddRange(FilePathHelper.ReplacePathPlaceholders(Settings.Resources.standards, DairyPathPartOptions.Everything));
-            standards.AddRange(FilePathHelper.ReplacePathPlaceholders(Settings.Resources.dailyDownloads, DairyPathPartOptions.Everything));
+            List<string> standards = FilePathHelper.ReplacePathPlaceholders(Settings.Resources.standardsL, PathPartOptions.Everything);
+            standards.AddRange(FilePathHelper.ReplacePathPlaceholders(Settings.Resources.standards, PathPartOptions.Everything));
+            standards.AddRange(FilePathHelper.ReplacePathPlaceholders(Settings.Resources.dailyDownloads, PathPartOptions.Everything));
             // The paths are lower-cased so they can be compared with lower-cased search paths.
             return standards.Select(e => e.ToLowerInvariant()).ToList();
         }

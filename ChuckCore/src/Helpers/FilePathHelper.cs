@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace ChuckCore.Helpers
 {
-    public enum DairyPathPartOptions
+    public enum PathPartOptions
     {
         Everything
     }
@@ -19,7 +19,7 @@ namespace ChuckCore.Helpers
         /// Environment.SpecialFolder (both ignoring case). The list is empty when a placeholder
         /// can't be resolved.
         /// </summary>
-        public static List<string> ReplacePathPlaceholders(string path, DairyPathPartOptions options)
+        public static List<string> ReplacePathPlaceholders(string path, PathPartOptions options)
         {
             bool resolved = true;
             string result = Placeholder.Replace(path, match =>

@@ -19,7 +19,7 @@ namespace ChuckCore.Model
         private readonly string _path;
         private readonly CDirectoryPattern _directoryPattern;
         private readonly ICollection<DirectoryState> _childStates = new MList<DirectoryState>();
-        private readonly ICollection<FileState> _childStates1 = new MList<FileState>();
+        private readonly ICollection<FileState> _childFileStates = new MList<FileState>();
 
         public DirectoryState(DiskState disk, string path, DirectoryState parentDirectory,
                               CDirectoryPattern directoryPattern) : base(disk, parentDirectory)
@@ -83,12 +83,12 @@ namespace ChuckCore.Model
 
         public void AddChildState(FileState state)
         {
-            _childStates1.Add(state);
+            _childFileStates.Add(state);
         }
 
         public void RemoveChildState(FileState state)
         {
-            _childStates1.Remove(state);
+            _childFileStates.Remove(state);
         }
 
         public override CPattern Pattern
@@ -98,7 +98,7 @@ namespace ChuckCore.Model
 
         void IHasChildStates<FileState>.ClearChildStates()
         {
-            _childStates1.Clear();
+            _childFileStates.Clear();
         }
 
         public override string GetSimpleName()
@@ -255,11 +255,11 @@ namespace ChuckCore.Model
                             DeleteDir(path);
                         }
                     }
-                    catch (Exception argh)
+                    catch (Exception ex)
                     {
                         Perform.ActionPerformer.ErrorHandler
                               .LogException("Cannot delete a directory: " + path,
-                                            argh);
+                                            ex);
                     }
                 }
                 else
@@ -306,11 +306,11 @@ namespace ChuckCore.Model
 
                         Directory.Delete(path);
                     }
-                    catch (Exception argh)
+                    catch (Exception ex)
                     {
                         Perform.ActionPerformer.ErrorHandler
                               .LogInfo("Cannot delete a directory: " + path + " because it may not exist anymore",
-                                       argh);
+                                       ex);
                     }
                     finally
                     {

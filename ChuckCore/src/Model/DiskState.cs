@@ -11,7 +11,7 @@ namespace ChuckCore.Model
 
     public class DiskState : AbstractState, IHasChildStates<DiskDataState>
     {
-        private readonly ICollection<DiskDataState> _childStates2 = new MList<DiskDataState>();
+        private readonly ICollection<DiskDataState> _childStates = new MList<DiskDataState>();
         private readonly Char _driveLetter;
         private readonly List<DeviceTypes> _deviceTypes;
         private readonly ThreeStateBoolean _writable;
@@ -64,12 +64,12 @@ namespace ChuckCore.Model
 
         public void AddChildState(DiskDataState state)
         {
-            _childStates2.Add(state);
+            _childStates.Add(state);
         }
 
         public void RemoveChildState(DiskDataState state)
         {
-            _childStates2.Remove(state);
+            _childStates.Remove(state);
         }
 
         public override CPattern Pattern
@@ -79,7 +79,7 @@ namespace ChuckCore.Model
 
         public void ClearChildStates()
         {
-            _childStates2.Clear();
+            _childStates.Clear();
         }
 
         public override string GetSimpleName()

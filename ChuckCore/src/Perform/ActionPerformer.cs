@@ -229,7 +229,7 @@ namespace ChuckCore.Perform
             var backupTool = sender as IBackup;
             if (backupTool != null)
             {
-                BackupStuff(backupTool);
+                MoveBackedUpStates(backupTool);
                 backupTool.Compressing -= InvokeCompressing;
                 backupTool.FileCompressionStarted -= InvokeFileCompressionStarted;
                 backupTool.CompressionFinished -= LastBackup_CompressionFinished;
@@ -238,7 +238,7 @@ namespace ChuckCore.Perform
             ExcecutionFinished(ActionStep.CREATING_BACKUP);
         }
 
-        private void BackupStuff(IBackup backupTool)
+        private void MoveBackedUpStates(IBackup backupTool)
         {
             var failedFiles = backupTool.GetListOfFailedFiles();
             var filesToBeSaved =
@@ -526,7 +526,7 @@ namespace ChuckCore.Perform
         {
             List<CGroup> groups = _lstPatterns.OfType<CGroup>().ToList();
             WgoResults results = new WgoResults(groups, diskStates, directoryStates, fileStates, registryKeyStates, _groupPatternMapping);
-            ActionPerformer_WashAndGoResultsCreated(results);
+            InvokeWashAndGoResultsCreated(results);
         }
 
         /// <summary>
@@ -1007,7 +1007,7 @@ namespace ChuckCore.Perform
                     // failed list is always sent to failure.
                     CGroup successfullyCleaned = cGroup.MoveToGroupAfterSuccess;
                     CGroup cleanedWithErrors = cGroup.MoveToGroupAfterFailure;
-                    CGroup lstNothingHasBeenDeleted = cGroup.MoveToGroupAfterNoResult;
+                    CGroup nothingCleaned = cGroup.MoveToGroupAfterNoResult;
                     List<AbstractState> lstStates = new List<AbstractState>();
                     lstStates.AddRange(cGroup.States.GetCopyOfElements());
                     foreach (AbstractState state in lstStates)
@@ -1019,7 +1019,7 @@ namespace ChuckCore.Perform
                         CGroup newGroup = cleanedWithErrors;
                         if (autoUpdate.LastRunEmptyStates().Contains(state))
                         {
-                            newGroup = lstNothingHasBeenDeleted;
+                            newGroup = nothingCleaned;
                         }
                         if (autoUpdate.LastRunSuccessful().Contains(state))
                         {
@@ -1892,7 +1892,7 @@ namespace ChuckCore.Perform
         /// Raises the WashAndGoResultsCreated event.
         /// </summary>
         /// <param name="e">The <see cref="WgoResults"/> instance containing the event data.</param>
-        private void ActionPerformer_WashAndGoResultsCreated(WgoResults e)
+        private void InvokeWashAndGoResultsCreated(WgoResults e)
         {
             WgoResults args = e;
             WashAndGoResultsCreated temp = WashAndGoResultsCreated;

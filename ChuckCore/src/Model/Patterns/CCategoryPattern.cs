@@ -185,7 +185,7 @@ namespace ChuckCore.Model.Patterns
                 if (string.IsNullOrEmpty(str))
                     continue;
 
-                List<string> replacePathPlaceholders = FilePathHelper.ReplacePathPlaceholders(str, 0);
+                List<string> replacePathPlaceholders = FilePathHelper.ReplacePathPlaceholders(str, PathPartOptions.Everything);
                 // If one entry has a placeholder that cannot be resolved, the result is false at
                 // once, even if later entries would match.
                 if (replacePathPlaceholders.Count == 0)

@@ -50,7 +50,7 @@ namespace ChuckCore.Perform.StateFactories.Factories
                     {
                         continue;
                     }
-                    foreach (string replacedPath in FilePathHelper.ReplacePathPlaceholders(path, DairyPathPartOptions.Everything))
+                    foreach (string replacedPath in FilePathHelper.ReplacePathPlaceholders(path, PathPartOptions.Everything))
                     {
                         foreach (string directory in _fileScanner.FindDirectories(disk.DriveLetter, WithoutSeparatorBeforeDrive(replacedPath)))
                         {

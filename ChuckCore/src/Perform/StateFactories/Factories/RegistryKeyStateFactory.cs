@@ -56,24 +56,24 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 trimmedRegex = trimmedRegex.Replace(RegHives.RegExBackSlash, RegHives.RegExEscapedBackslash);
                 // After the escape replacement, each backslash-separated part is matched against
                 // one level of the key tree, starting at index 0.
-                string[] m_regExParts = trimmedRegex.Split('\\');
-                HandleSubHive(baseKey, m_regExParts, 0);
+                string[] regExParts = trimmedRegex.Split('\\');
+                HandleSubHive(baseKey, regExParts, 0);
             }
         }
 
-        private void HandleSubHive(RegistryKey key,string[] m_regExParts,int index)
+        private void HandleSubHive(RegistryKey key,string[] regExParts,int index)
         {
             try
             {
                 // All parts have been consumed, so this key is the match candidate.
-                if (index >= m_regExParts.Length)
+                if (index >= regExParts.Length)
                 {
                     HandleLeafHive(key);
                     return;
                 }
                 //Regexes can possibly specify the values for Keynames
                 //it is possible that our knowledge of system key names is incomplete.
-                string regEx = m_regExParts[index];
+                string regEx = regExParts[index];
                 // A part containing an escaped backslash is turned into a case-insensitive regex
                 // tested against every subkey name; any other part is opened by name.
                 if (regEx.Contains(RegHives.RegExEscapedBackslash))
@@ -93,9 +93,9 @@ namespace ChuckCore.Perform.StateFactories.Factories
 
                         RegistryKey newKey = key.OpenSubKey(subKey);
                         if (newKey == null) continue;
-                        HandleSubHive(newKey, m_regExParts, index+1);
+                        HandleSubHive(newKey, regExParts, index+1);
                         // Only a key that matched the last part can be kept by a state.
-                        if (index + 1 < m_regExParts.Length) newKey.Close();
+                        if (index + 1 < regExParts.Length) newKey.Close();
                             
                     }
                 }
@@ -103,8 +103,8 @@ namespace ChuckCore.Perform.StateFactories.Factories
                 {
                     RegistryKey newKey = this.GetHardCopiedKey(key, regEx);
                     if (newKey == null) return;
-                    HandleSubHive(newKey, m_regExParts, index+1);
-                    if (index + 1 < m_regExParts.Length) newKey.Close();
+                    HandleSubHive(newKey, regExParts, index+1);
+                    if (index + 1 < regExParts.Length) newKey.Close();
                 }
                        
             }
