@@ -183,8 +183,7 @@ namespace ChuckCore.Perform
             var lstContainedFileStates = lstFileContentStates.Select(e => e.FileState).ToList();
             lstFileStatesToBackup.AddRange(lstContainedFileStates);
             IBackup backupMethod = _backupDestinationUri == null
-                                       ? (IBackup)
-                                         new DotNetZipBackup(BackupDestionationDirectory)
+                                       ? new DotNetZipBackup(BackupDestionationDirectory)
                                        : new DotNetZipBackup(_backupDestinationUri);
             // The reference is set under the same lock that Abort takes, so Abort can reach the
             // running backup and cancel it.
@@ -401,8 +400,7 @@ namespace ChuckCore.Perform
 
         public void ExecuteAsync(object synclock)
         {
-            var temp = synclock;
-            ThreadPool.QueueUserWorkItem(e => AutoExecute(temp));
+            ThreadPool.QueueUserWorkItem(e => AutoExecute(synclock));
         }
 
         /// <summary>
@@ -440,36 +438,28 @@ namespace ChuckCore.Perform
                     {
                         lstAllGroups[i].States.Add(state);
                     }
+                    var lstDirPatterns =
+                        _directoryStates.Where(e => lstPatterns.Contains(e.DirectoryPattern)).ToList();
+                    foreach (DirectoryState state in lstDirPatterns)
                     {
-                        var lstDirPatterns =
-                            _directoryStates.Where(e => lstPatterns.Contains(e.DirectoryPattern)).ToList();
-                        foreach (DirectoryState state in lstDirPatterns)
-                        {
-                            lstAllGroups[i].States.Add(state);
-                        }
-                        {
-                            var lstRegPatterns =
-                                _registryStates.Where(e => lstPatterns.Contains(e.RegistryKeyPattern)).ToList();
-                            foreach (RegistryKeyState state in lstRegPatterns)
-                            {
-                                lstAllGroups[i].States.Add(state);
-                            }
-                            {
-                                var lstDataPatterns = _dataStates.Where(e => lstPatterns.Contains(e.Pattern)).ToList();
-                                foreach (RegistryDataState state in lstDataPatterns)
-                                {
-                                    lstAllGroups[i].States.Add(state);
-                                }
-                                {
-                                    var lstFileContentPatterns =
-                                        _fileContentStates.Where(e => lstPatterns.Contains(e.FileContentPattern)).ToList();
-                                    foreach (FileContentState state in lstFileContentPatterns)
-                                    {
-                                        lstAllGroups[i].States.Add(state);
-                                    }
-                                }
-                            }
-                        }
+                        lstAllGroups[i].States.Add(state);
+                    }
+                    var lstRegPatterns =
+                        _registryStates.Where(e => lstPatterns.Contains(e.RegistryKeyPattern)).ToList();
+                    foreach (RegistryKeyState state in lstRegPatterns)
+                    {
+                        lstAllGroups[i].States.Add(state);
+                    }
+                    var lstDataPatterns = _dataStates.Where(e => lstPatterns.Contains(e.Pattern)).ToList();
+                    foreach (RegistryDataState state in lstDataPatterns)
+                    {
+                        lstAllGroups[i].States.Add(state);
+                    }
+                    var lstFileContentPatterns =
+                        _fileContentStates.Where(e => lstPatterns.Contains(e.FileContentPattern)).ToList();
+                    foreach (FileContentState state in lstFileContentPatterns)
+                    {
+                        lstAllGroups[i].States.Add(state);
                     }
                 }
                 InvokeDataChangedEvent();
@@ -600,10 +590,7 @@ namespace ChuckCore.Perform
                         }
                         else
                         {
-                            List<IDeletableState> l = new List<IDeletableState>();
-                            l.Add(state);
-                            IList<IDeletableState> lstStates = l;
-                            deletableFiles.Add(name, lstStates);
+                            deletableFiles.Add(name, new List<IDeletableState> { state });
                         }
                     }
                     var directoryStateArray = directoryStates.ToArray();
@@ -624,10 +611,7 @@ namespace ChuckCore.Perform
                         }
                         else
                         {
-                            List<IDeletableState> l = new List<IDeletableState>();
-                            l.Add(state);
-                            IList<IDeletableState> lstStates = l;
-                            deletableFiles.Add(name, lstStates);
+                            deletableFiles.Add(name, new List<IDeletableState> { state });
                         }
                     }
                     // The progress denominator: distinct URI, local file and directory names. For
@@ -699,37 +683,35 @@ namespace ChuckCore.Perform
                             ReduceStates(deletableFiles, state, numberOfStates, state.GetName());
                         }
                     }
+                    // Directories are deleted after all files and in path-length order, which
+                    // lets nested folders go before their parents; a parent that still held
+                    // content would fail to delete.
+                    IEnumerable<DirectoryState> listSortedByPathLength = DirectoryState.GetListSortedByPathLength(directoryStateArray);
+                    foreach (IDeletableState state in listSortedByPathLength)
                     {
-                        // Directories are deleted after all files and in path-length order, which
-                        // lets nested folders go before their parents; a parent that still held
-                        // content would fail to delete.
-                        IEnumerable<DirectoryState> listSortedByPathLength = DirectoryState.GetListSortedByPathLength(directoryStateArray);
-                        foreach (IDeletableState state in listSortedByPathLength)
+                        if (_isProcessStopped)
                         {
-                            if (_isProcessStopped)
-                            {
-                                break;
-                            }
-                            try
-                            {
-                                bool successful = state.Delete();
-                                CGroup.RemovePatternFromGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
-                            }
-                            catch (FatalExecutionEngineException e)
-                            {
-                                ThreadExceptionEventArgs args = new ThreadExceptionEventArgs(e);
-                                InvokeThreadExceptionEvent(args);
-                            }
-                            catch (Exception e)
-                            {
-                                ErrorHandler.LogException(e);
-                            }
-                            finally
-                            {
-                                ReduceStates(deletableFiles, state, numberOfStates, state.GetName());
-                            }
-
+                            break;
                         }
+                        try
+                        {
+                            bool successful = state.Delete();
+                            CGroup.RemovePatternFromGroup(state, cGroup, successful ? successfullyDeleted : deletedWithErrors);
+                        }
+                        catch (FatalExecutionEngineException e)
+                        {
+                            ThreadExceptionEventArgs args = new ThreadExceptionEventArgs(e);
+                            InvokeThreadExceptionEvent(args);
+                        }
+                        catch (Exception e)
+                        {
+                            ErrorHandler.LogException(e);
+                        }
+                        finally
+                        {
+                            ReduceStates(deletableFiles, state, numberOfStates, state.GetName());
+                        }
+
                     }
                 }
                 catch (FatalExecutionEngineException e)
@@ -866,10 +848,8 @@ namespace ChuckCore.Perform
         /// <param name="ignoredPatternIds">A dictionary of blacklisted patterns whose id is the key.</param>
         private void RemoveStatesOfPatternsToBeIgnored(CGroup cGroup, IDictionary<long, bool> ignoredPatternIds)
         {
-            IDictionary<long, bool> ignoredPatterns = ignoredPatternIds;
-
             // An empty ignore dictionary neither moves states nor creates the blacklist group.
-            if (ignoredPatterns.Count == 0)
+            if (ignoredPatternIds.Count == 0)
             {
                 return;
             }
@@ -879,12 +859,11 @@ namespace ChuckCore.Perform
             {
                 return;
             }
-            CGroup group = cGroup;
             // A copy of the states is taken, since moving a state changes the group's collection.
-            var statesToMove = group.States.GetCopyOfElements().Where(e => e.IsBlacklisted(ignoredPatterns)).ToList();
+            var statesToMove = cGroup.States.GetCopyOfElements().Where(e => e.IsBlacklisted(ignoredPatternIds)).ToList();
             foreach (AbstractState state in statesToMove)
             {
-                CGroup.MoveStateToNewGroup(state, group, _easyBlacklistPatternGroup);
+                CGroup.MoveStateToNewGroup(state, cGroup, _easyBlacklistPatternGroup);
             }
         }
 
@@ -1008,8 +987,7 @@ namespace ChuckCore.Perform
                     CGroup successfullyCleaned = cGroup.MoveToGroupAfterSuccess;
                     CGroup cleanedWithErrors = cGroup.MoveToGroupAfterFailure;
                     CGroup nothingCleaned = cGroup.MoveToGroupAfterNoResult;
-                    List<AbstractState> lstStates = new List<AbstractState>();
-                    lstStates.AddRange(cGroup.States.GetCopyOfElements());
+                    List<AbstractState> lstStates = cGroup.States.GetCopyOfElements();
                     foreach (AbstractState state in lstStates)
                     {
                         if (_isProcessStopped)
@@ -1159,9 +1137,8 @@ namespace ChuckCore.Perform
                         {
                             patterns = patterns.Where(e => e.IsWhitelisted(_lstOnlySearchThesePatterns) && !e.IsBlacklisted(ignoredPatternIds) && e.IsNeededKeyOrFileStringExisting()).ToList();
                         }
-                        List<CFilePattern> lstPatternsOfType = patterns;
                         List<CFileContentPattern> lstFileContentPatterns = lstPatterns.OfType<CFileContentPattern>().ToList();
-                        diskFileStates = ScanFiles(lstPatternsOfType, lstDisktStates, out diskDirStates, driveScanner, lstFileContentPatterns);
+                        diskFileStates = ScanFiles(patterns, lstDisktStates, out diskDirStates, driveScanner, lstFileContentPatterns);
                     }
                     catch (Exception ex)
                     {
@@ -1179,12 +1156,12 @@ namespace ChuckCore.Perform
                         List<CFilePattern> lstFiles = lstPatterns.OfType<CFilePattern>().ToList();
                         // Directory patterns that are a parent of any file pattern are skipped
                         // here, because the file scan already returns their directories.
-                        var temp = lstDirPatterns.Where(e => !lstFiles.Any(by => by.ParentDirectoryIds.Contains(e.Id)));
+                        var patterns = lstDirPatterns.Where(e => !lstFiles.Any(by => by.ParentDirectoryIds.Contains(e.Id)));
                         if (ignoredPatternIds != null || _lstOnlySearchThesePatterns != null)
                         {
-                            temp = temp.Where(e => !e.IsBlacklisted(ignoredPatternIds) && e.IsWhitelisted(_lstOnlySearchThesePatterns) && e.IsNeededKeyOrFileStringExisting());
+                            patterns = patterns.Where(e => !e.IsBlacklisted(ignoredPatternIds) && e.IsWhitelisted(_lstOnlySearchThesePatterns) && e.IsNeededKeyOrFileStringExisting());
                         }
-                        var lstDirPatternsOfType = temp.ToList();
+                        var lstDirPatternsOfType = patterns.ToList();
                         var directoryStates = ScanForDirectories(lstDirPatternsOfType, lstDisktStates, false, driveScanner);
                         if (diskDirStates != null)
                         {
@@ -1215,8 +1192,7 @@ namespace ChuckCore.Perform
                         {
                             patterns = patterns.Where(e => !e.IsBlacklisted(ignoredPatternIds) && e.IsWhitelisted(_lstOnlySearchThesePatterns)).ToList();
                         }
-                        List<CFileContentPattern> lstFileContentPatternsOfType = patterns;
-                        lstFileContentStates = ScanFileContent(lstFileContentPatternsOfType, diskFileStates);
+                        lstFileContentStates = ScanFileContent(patterns, diskFileStates);
                         List<FileState> foundNoRegexStates = new List<FileState>();
                         if (diskFileStates != null)
                         {
@@ -1249,16 +1225,15 @@ namespace ChuckCore.Perform
                     {
                         ExecutionStarted(ActionStep.SCANNING_FOR_REGISTRY_KEYS);
                         List<CRegistryPattern> lstRegistryPatterns = lstPatterns.OfType<CRegistryPattern>().ToList();
-                        var helper = lstRegistryPatterns;
+                        var patterns = lstRegistryPatterns;
                         if (ignoredPatternIds != null || _lstOnlySearchThesePatterns != null)
                         {
-                            helper = helper.Where(e => !e.IsBlacklisted(ignoredPatternIds) && e.IsWhitelisted(_lstOnlySearchThesePatterns)).ToList();
+                            patterns = patterns.Where(e => !e.IsBlacklisted(ignoredPatternIds) && e.IsWhitelisted(_lstOnlySearchThesePatterns)).ToList();
                         }
                         // The registry key and registry data steps have no catch. A failure ends
                         // the whole scan in the outer handler, which clears every result and
                         // rethrows.
-                        List<CRegistryPattern> lstRegistryPatternsOfType = helper;
-                        registryKeyStates = ScanForRegistryKeys(lstRegistryPatternsOfType);
+                        registryKeyStates = ScanForRegistryKeys(patterns);
                     }
                     finally
                     {
@@ -1291,16 +1266,15 @@ namespace ChuckCore.Perform
                         {
                             lstReferencedKeys.AddRange(lstFileContentStates);
                         }
-                        var helper = lstRegistryDataPatterns;
+                        var patterns = lstRegistryDataPatterns;
 
                         // Registry data patterns use only the whitelist; the ignore list is not
                         // applied to them.
                         if (_lstOnlySearchThesePatterns != null)
                         {
-                            helper = helper.Where(e => e.IsWhitelisted(_lstOnlySearchThesePatterns)).ToList();
+                            patterns = patterns.Where(e => e.IsWhitelisted(_lstOnlySearchThesePatterns)).ToList();
                         }
-                        List<CRegistryDataPattern> lstRegistryDataPatternsOfType = helper;
-                        lstRegDataStates = ScanForRegistryData(lstRegistryDataPatternsOfType, registryKeyStates, lstReferencedKeys);
+                        lstRegDataStates = ScanForRegistryData(patterns, registryKeyStates, lstReferencedKeys);
                     }
                     finally
                     {
@@ -1671,8 +1645,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The <see cref="TracesDeletedEventArgs"/> instance containing the event data.</param>
         private void InvokeDataChangedEvent(TracesDeletedEventArgs e)
         {
-            TracesDeletedEventArgs args = e;
-
             EventHandler<TracesDeletedEventArgs> temp = ChangingData;
             if (temp == null)
             {
@@ -1683,14 +1655,14 @@ namespace ChuckCore.Perform
             // is not guaranteed.
             if (InvokeEventsSynchronus)
             {
-                temp(this, args);
+                temp(this, e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(
                     e2 =>
                     {
-                        temp(this, args);
+                        temp(this, e);
                     });
             }
 
@@ -1703,8 +1675,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The instance containing the event data.</param>
         private void InvokeDataDeletionChangedEvent(TracesDeletedEventArgs e)
         {
-            TracesDeletedEventArgs args = e;
-
             EventHandler<TracesDeletedEventArgs> temp = DeletingData;
             if (temp == null)
             {
@@ -1712,14 +1682,14 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(this, args);
+                temp(this, e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(
                     e2 =>
                         {
-                            temp(this, args);
+                            temp(this, e);
                         });
             }
         }
@@ -1750,8 +1720,6 @@ namespace ChuckCore.Perform
         /// <param name="fileNameEventArgs">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void InvokeFileCompressionStarted(FileNameEventArgs fileNameEventArgs)
         {
-            FileNameEventArgs args = fileNameEventArgs;
-
             EventHandler<FileNameEventArgs> temp = FileCompressionStarted;
             if (temp == null)
             {
@@ -1759,14 +1727,14 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(this, args);
+                temp(this, fileNameEventArgs);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(
                     e2 =>
                     {
-                        temp(this, args);
+                        temp(this, fileNameEventArgs);
                     });
             }
         }
@@ -1777,7 +1745,6 @@ namespace ChuckCore.Perform
         /// <param name="progressEventArgs">The <see cref="SevenZip.ProgressEventArgs"/> instance containing the event data.</param>
         private void InvokeCompressing(ProgressEventArgs progressEventArgs)
         {
-            ProgressEventArgs args = progressEventArgs;
             EventHandler<ProgressEventArgs> temp = Compressing;
             if (temp == null)
             {
@@ -1785,14 +1752,14 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(this, args);
+                temp(this, progressEventArgs);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(
                     e2 =>
                     {
-                        temp(this, args);
+                        temp(this, progressEventArgs);
                     });
             }
         }
@@ -1804,7 +1771,6 @@ namespace ChuckCore.Perform
         private void InvokeThreadExceptionEvent(ThreadExceptionEventArgs args)
         {
             ErrorHandler.LogException("Threadexception", args.Exception);
-            ThreadExceptionEventArgs e = args;
             ThreadExceptionEventHandler temp = ThreadException;
             if (temp == null)
             {
@@ -1812,14 +1778,14 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(this, e);
+                temp(this, args);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(
                     e2 =>
                     {
-                        temp(this, e);
+                        temp(this, args);
                     });
             }
         }
@@ -1829,14 +1795,13 @@ namespace ChuckCore.Perform
         /// <param name="actionStep">The action step.</param>
         private void ExecutionStarted(ActionStep actionStep)
         {
-            ActionStep e = actionStep;
             lock (_lstCurrentActions)
             {
                 // An ActionStep is kept at most once. Nested or repeated starts of the same step
                 // share one entry, and the first finish removes it.
-                if (!_lstCurrentActions.Contains(e))
+                if (!_lstCurrentActions.Contains(actionStep))
                 {
-                    _lstCurrentActions.Add(e);
+                    _lstCurrentActions.Add(actionStep);
                 }
             }
             ActionStepChanged temp = ActionStarted;
@@ -1846,13 +1811,13 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(e);
+                temp(actionStep);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(e2 =>
                 {
-                    temp(e);
+                    temp(actionStep);
                 });
             }
 
@@ -1865,15 +1830,35 @@ namespace ChuckCore.Perform
         /// <param name="actionStep">The action step.</param>
         private void ExcecutionFinished(ActionStep actionStep)
         {
-            ActionStep e = actionStep;
             lock (_lstCurrentActions)
             {
-                if (_lstCurrentActions.Contains(e))
+                if (_lstCurrentActions.Contains(actionStep))
                 {
-                    _lstCurrentActions.Remove(e);
+                    _lstCurrentActions.Remove(actionStep);
                 }
             }
             ActionStepChanged temp = ActionFinished;
+            if (temp == null)
+            {
+                return;
+            }
+            if (InvokeEventsSynchronus)
+            {
+                temp(actionStep);
+            }
+            else
+            {
+                ThreadPool.QueueUserWorkItem(e2 => temp(actionStep));
+            }
+        }
+
+        /// <summary>
+        /// Raises the WashAndGoResultsCreated event.
+        /// </summary>
+        /// <param name="e">The <see cref="WgoResults"/> instance containing the event data.</param>
+        private void InvokeWashAndGoResultsCreated(WgoResults e)
+        {
+            WashAndGoResultsCreated temp = WashAndGoResultsCreated;
             if (temp == null)
             {
                 return;
@@ -1888,28 +1873,6 @@ namespace ChuckCore.Perform
             }
         }
 
-        /// <summary>
-        /// Raises the WashAndGoResultsCreated event.
-        /// </summary>
-        /// <param name="e">The <see cref="WgoResults"/> instance containing the event data.</param>
-        private void InvokeWashAndGoResultsCreated(WgoResults e)
-        {
-            WgoResults args = e;
-            WashAndGoResultsCreated temp = WashAndGoResultsCreated;
-            if (temp == null)
-            {
-                return;
-            }
-            if (InvokeEventsSynchronus)
-            {
-                temp(args);
-            }
-            else
-            {
-                ThreadPool.QueueUserWorkItem(e2 => temp(args));
-            }
-        }
-
 
         #region delegateInvoking for InsertingInUI
 
@@ -1921,7 +1884,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The created file state.</param>
         private void InvokeFileStateCreatedInUI(FileState e)
         {
-            FileState temp = e;
             StateFactory<CFilePattern,FileState>.DStateCreated tempEvent = FileStateCreated;
             if (tempEvent == null)
             {
@@ -1929,13 +1891,13 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                tempEvent(temp);
+                tempEvent(e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(o =>
                 {
-                    tempEvent(temp);
+                    tempEvent(e);
                 });
             }
         }
@@ -1948,7 +1910,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The created file content state.</param>
         private void InvokeFileContenStateCreatedInUI(FileContentState e)
         {
-            FileContentState temp = e;
             StateFactory<CFileContentPattern,FileContentState>.DStateCreated tempEvent = FileContentStateCreated;
             if (tempEvent == null)
             {
@@ -1956,13 +1917,13 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                tempEvent(temp);
+                tempEvent(e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(o =>
                 {
-                    tempEvent(temp);
+                    tempEvent(e);
                 });
             }
         }
@@ -1975,24 +1936,21 @@ namespace ChuckCore.Perform
         /// <param name="e">The file state.</param>
         private void InvokeFileStateRemovedInUI(FileState e)
         {
+            StateFactory<CFilePattern,FileState>.DStateCreated temp = FileStateRemoved;
+            if (temp == null)
             {
-                FileState args = e;
-                StateFactory<CFilePattern,FileState>.DStateCreated temp = FileStateRemoved;
-                if (temp == null)
+                return;
+            } 
+            if (InvokeEventsSynchronus)
+            {
+                temp(e);
+            }
+            else
+            {
+                ThreadPool.QueueUserWorkItem(o =>
                 {
-                    return;
-                } 
-                if (InvokeEventsSynchronus)
-                {
-                    temp(args);
-                }
-                else
-                {
-                    ThreadPool.QueueUserWorkItem(o =>
-                    {
-                        temp(args);
-                    });
-                }
+                    temp(e);
+                });
             }
         }
 
@@ -2007,8 +1965,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The registry key statle.</param>
         private void InvokeKeyStateCreatedInUI(RegistryKeyState e)
         {
-            RegistryKeyState args = e;
-
             StateFactory<CRegistryPattern,RegistryKeyState>.DStateCreated temp = RegistryKeyStateCreated;
 
             if (temp == null)
@@ -2017,13 +1973,13 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                temp(args);
+                temp(e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(o =>
                 {
-                    temp(args);
+                    temp(e);
                 });
             }
         }
@@ -2034,8 +1990,6 @@ namespace ChuckCore.Perform
         /// <param name="e">The e.</param>
         public void InvokeNumberFilesScannedChanged(CreatingDatabaseEventArgs e)
         {
-            CreatingDatabaseEventArgs args = e;
-
             EventHandler<CreatingDatabaseEventArgs> tempHandler = NumberFilesScannedChanged;
 
             if (tempHandler == null)
@@ -2044,13 +1998,13 @@ namespace ChuckCore.Perform
             }
             if (InvokeEventsSynchronus)
             {
-                tempHandler(this, args);
+                tempHandler(this, e);
             }
             else
             {
                 ThreadPool.QueueUserWorkItem(o =>
                 {
-                    tempHandler(this, args);
+                    tempHandler(this, e);
                 });
             }
         }

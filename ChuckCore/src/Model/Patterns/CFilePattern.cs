@@ -119,9 +119,7 @@ namespace ChuckCore.Model.Patterns
 
         public bool IsWhitelisted(IEnumerable<long> onlySearchThesePatterns)
         {
-            IEnumerable<long> tmpOnlySearchThesePatterns = onlySearchThesePatterns;
-            // The parameter is copied into a local that the lambda captures instead.
-            return onlySearchThesePatterns == null || ParentDirectories.Any(e => e.IsWhitelisted(tmpOnlySearchThesePatterns));
+            return onlySearchThesePatterns == null || ParentDirectories.Any(e => e.IsWhitelisted(onlySearchThesePatterns));
         }
 
         public bool IsNeededKeyOrFileStringExisting()

@@ -191,8 +191,7 @@ namespace ChuckCore.Model.Patterns
         /// </summary>
         public bool HasChildInTree(CGroup cGroup)
         {
-            var search = cGroup;
-            return Id == search.Id || ChildGroups.Any(e => e.HasChildInTree(search));
+            return Id == cGroup.Id || ChildGroups.Any(e => e.HasChildInTree(cGroup));
         }
 
         public void SetAsParentInChildGroups()

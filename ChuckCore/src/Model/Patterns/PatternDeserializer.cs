@@ -16,12 +16,10 @@ namespace ChuckCore.Model.Patterns
         
         public PatternDeserializer(StringReader xmldoc)
         {
-            var xmlDoc = new WgoPatterns();
-            var x = new XmlSerializer(xmlDoc.GetType());
+            var x = new XmlSerializer(typeof(WgoPatterns));
             // Deserialize throws InvalidOperationException on malformed XML or an unexpected root
             // element, so a bad document fails the constructor.
-            var xmlObject = x.Deserialize(xmldoc);
-            xmlDoc = xmlObject as WgoPatterns;
+            var xmlDoc = x.Deserialize(xmldoc) as WgoPatterns;
             // If the cast fails, _patterns stays null and InitializeReferences will throw on its
             // first OfType call.
             if (xmlDoc != null) {
@@ -84,10 +82,7 @@ namespace ChuckCore.Model.Patterns
             {
                 foreach (var categoryPattern in categoryPatternsOrdered)
                 {
-                    // CategoryId is dereferenced here, so a directory pattern without a category
-                    // id would throw.
-                    var catId = directoryPattern.CategoryId;
-                    if (catId.Equals(categoryPattern.Id))
+                    if (directoryPattern.CategoryId.Equals(categoryPattern.Id))
                     {
                         directoryPattern.Category = categoryPattern;
                         // The first match in hierarchy order wins, so a duplicate category id

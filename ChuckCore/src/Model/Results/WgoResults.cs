@@ -149,8 +149,7 @@ namespace ChuckCore.Model.Results
 
 
         public List<FileContentState> GetFileContentStates(string groupName = null) {
-            var name = groupName;
-            if (string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(groupName))
             {
                 var states = new List<FileContentState>();
                 foreach (var g in Groups)
@@ -159,7 +158,7 @@ namespace ChuckCore.Model.Results
                 }
                 return states;
             }
-            var group = Groups.FirstOrDefault(e => e.Name.Equals(name));
+            var group = Groups.FirstOrDefault(e => e.Name.Equals(groupName));
             return group != null ? group.States.GetListOfType<FileContentState>() : new List<FileContentState>();
         }
 
@@ -169,8 +168,7 @@ namespace ChuckCore.Model.Results
         /// </summary>
         public List<RegistryKeyState> GetRegistryStates(string groupName)
         {
-            var name = groupName;
-            if (string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(groupName))
             {
                 var states = new List<RegistryKeyState>();
                 foreach(var g in Groups)
@@ -179,14 +177,13 @@ namespace ChuckCore.Model.Results
                 }
                 return states;
             }
-            var group = Groups.FirstOrDefault(e => e.Name.Equals(name));
+            var group = Groups.FirstOrDefault(e => e.Name.Equals(groupName));
             return group != null ? group.States.GetListOfType<RegistryKeyState>() : new List<RegistryKeyState>();
         }
 
         public List<AbstractState> GetAllStatesForGroup(string groupName)
         {
-            var name = groupName;
-            if (string.IsNullOrEmpty (name)) {
+            if (string.IsNullOrEmpty (groupName)) {
                 var states = new List<AbstractState>();
                 foreach (var g in Groups)
                 {
@@ -198,7 +195,7 @@ namespace ChuckCore.Model.Results
             }
             else
             {
-                var group = Groups.FirstOrDefault(e => e.Name.Equals(name));
+                var group = Groups.FirstOrDefault(e => e.Name.Equals(groupName));
                 return group != null ? group.States.GetListOfType<AbstractState>() : new List<AbstractState>();
             }
         }

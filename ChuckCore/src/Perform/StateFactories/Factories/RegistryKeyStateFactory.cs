@@ -195,30 +195,27 @@ namespace ChuckCore.Perform.StateFactories.Factories
         }
         private void AddResult(RegistryKey key,object value,string name)
         {
-            RegistryKey localKey=key;
-            string localName = name;
-            
             // The match is dropped if the key path, or the value name, contains any ignore
             // keyword, compared in upper case; for example, the keyword "cache" drops a key path
             // containing "Cache".
             bool keyToBeIgnored = this.m_oIgnorableKeywords.Any(delegate(string ignoreMe)
             {
-                return localKey.ToString().ToUpper().Contains(ignoreMe.ToUpper());
+                return key.ToString().ToUpper().Contains(ignoreMe.ToUpper());
             });
             if (keyToBeIgnored) { return; }
 
-            if (localName != null)
+            if (name != null)
             {
                 bool nameToBeIgnored = this.m_oIgnorableKeywords.Any(delegate(string ignoreMe)
                  {
-                     return localName.ToUpper().Contains(ignoreMe.ToUpper());
+                     return name.ToUpper().Contains(ignoreMe.ToUpper());
                  });
                 if (nameToBeIgnored) { return; }
             }
 
           
 
-            RegistryKeyState oRegState = new RegistryKeyState(localKey, GetPattern, value, localName);
+            RegistryKeyState oRegState = new RegistryKeyState(key, GetPattern, value, name);
          
             AddState(oRegState,true);
             
