@@ -39,7 +39,7 @@ namespace WashAndGo
 		public static string[] GetNames()
 		{
 			return (from file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.lang")
-			select Path.GetFileNameWithoutExtension(file)).ToArray<string>();
+			select Path.GetFileNameWithoutExtension(file)).ToArray();
 		}
 
 		public static bool Exists(string name)

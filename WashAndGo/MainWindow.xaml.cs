@@ -49,7 +49,7 @@ namespace WashAndGo
 			Main.Force = Settings.AutoClean;
 			Main.CurrentSearch.SearchExceptions = (from item in Settings.SearchExceptions
 			where item.IsChecked
-			select item.Text).ToArray<string>();
+			select item.Text).ToArray();
 			Main.CurrentSearch.ScanRegistry = Settings.ScanRegistry;
 			Main.CurrentSearch.Start();
 		}

@@ -49,7 +49,7 @@ namespace WashAndGo
 
 		private void Search_Finished(object sender, EventArgs e)
 		{
-			this.m_status.Dispatcher.Invoke(new ThreadStart(this.showResult), new object[0]);
+			this.m_status.Dispatcher.Invoke(new ThreadStart(this.showResult));
 		}
 
 		private void showResult()
@@ -70,7 +70,7 @@ namespace WashAndGo
 			{
 				return 0;
 			}
-			return node.Children.Sum((IResultTreeNode child) => (child.Id == 0 && !child.Children.Any<IResultTreeNode>()) ? 1 : SearchHelper.countTraces(child));
+			return node.Children.Sum(child => (child.Id == 0 && !child.Children.Any()) ? 1 : SearchHelper.countTraces(child));
 		}
 	}
 }

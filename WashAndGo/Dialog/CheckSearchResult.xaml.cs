@@ -45,25 +45,24 @@ namespace WashAndGo.Dialog
 		{
 			foreach (IResultTreeNode child in node.Children)
 			{
-				IResultTreeNode current = child;
 				TreeViewItem item = new TreeViewItem();
-				if (this.m_checkable && current.Id != 0)
+				if (this.m_checkable && child.Id != 0)
 				{
-					this.m_ticksBefore[current] = current.IsChecked;
+					this.m_ticksBefore[child] = child.IsChecked;
 					CheckBox checkBox = new CheckBox();
-					checkBox.Content = current.Name;
-					checkBox.IsChecked = current.IsChecked;
+					checkBox.Content = child.Name;
+					checkBox.IsChecked = child.IsChecked;
 					checkBox.Click += delegate(object o, RoutedEventArgs e)
 					{
-						current.IsChecked = (checkBox.IsChecked == true);
+						child.IsChecked = (checkBox.IsChecked == true);
 					};
 					item.Header = checkBox;
 				}
 				else
 				{
-					item.Header = current.Name;
+					item.Header = child.Name;
 				}
-				if (current.Children.Any<IResultTreeNode>())
+				if (child.Children.Any())
 				{
 					item.Items.Add(string.Empty);
 					item.Expanded += delegate(object o, RoutedEventArgs e)
@@ -71,7 +70,7 @@ namespace WashAndGo.Dialog
 						if (item.Items.Count == 1 && item.Items[0] is string)
 						{
 							item.Items.Clear();
-							this.addItems(item.Items, current);
+							this.addItems(item.Items, child);
 						}
 					};
 				}

@@ -80,7 +80,7 @@ namespace WashAndGo.Forms.Cleaner
 			this.InitializeComponent();
 			this.init();
 			Main.CurrentSearchChanged += new EventHandler(this.Main_CurrentSearchChanged);
-			Settings.LanguageChanged += delegate(object e, EventArgs o)
+			Settings.LanguageChanged += delegate(object o, EventArgs e)
 			{
 				this.setLang();
 			};
@@ -168,7 +168,7 @@ namespace WashAndGo.Forms.Cleaner
 						return;
 					}
 					Main.Clean = new RecleanEventHandler(this.reclean);
-				}), new object[0]);
+				}));
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace WashAndGo.Forms.Cleaner
 			{
 				this.FormSwitcher.ShowForm(this, FormSwitcher.MoveingTypes.FROM_BOTTOM);
 			};
-			checkSearchResult.Canceled += delegate(object eh, EventArgs o)
+			checkSearchResult.Canceled += delegate(object o, EventArgs eventArgs)
 			{
 				this.FormSwitcher.ShowForm(this, FormSwitcher.MoveingTypes.FROM_BOTTOM);
 			};
@@ -205,40 +205,39 @@ namespace WashAndGo.Forms.Cleaner
 			if (Settings.DoInitQuestions)
 			{
 				InitQuestions initQuestions = new InitQuestions();
-				bool? flag = initQuestions.ShowDialog();
 				// Only a true result turns the questions off. False or null asks again next time.
-				if (flag.GetValueOrDefault() && flag.HasValue)
+				if (initQuestions.ShowDialog() == true)
 				{
 					Settings.DoInitQuestions = false;
 				}
 			}
 			// A single process snapshot is shared by all five browser checks.
 			Process[] processes = Process.GetProcesses();
-			CheckProcesses checkProcesses = new CheckProcesses(CheckProcesses.CHROME, processes);
-			CheckProcesses checkProcesses2 = new CheckProcesses(CheckProcesses.INTERNETEXPLORER, processes);
-			CheckProcesses checkProcesses3 = new CheckProcesses(CheckProcesses.FIREFOX, processes);
-			CheckProcesses checkProcesses4 = new CheckProcesses(CheckProcesses.OPERA, processes);
-			CheckProcesses checkProcesses5 = new CheckProcesses(CheckProcesses.SAFARI, processes);
-			if (checkProcesses.IsRunning || checkProcesses2.IsRunning || checkProcesses3.IsRunning || checkProcesses4.IsRunning || checkProcesses5.IsRunning)
+			CheckProcesses chrome = new CheckProcesses(CheckProcesses.CHROME, processes);
+			CheckProcesses internetExplorer = new CheckProcesses(CheckProcesses.INTERNETEXPLORER, processes);
+			CheckProcesses firefox = new CheckProcesses(CheckProcesses.FIREFOX, processes);
+			CheckProcesses opera = new CheckProcesses(CheckProcesses.OPERA, processes);
+			CheckProcesses safari = new CheckProcesses(CheckProcesses.SAFARI, processes);
+			if (chrome.IsRunning || internetExplorer.IsRunning || firefox.IsRunning || opera.IsRunning || safari.IsRunning)
 			{
 				List<long> list = new List<long>();
-				if (checkProcesses.IsRunning)
+				if (chrome.IsRunning)
 				{
 					list.AddRange(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.ChromeIds()));
 				}
-				if (checkProcesses2.IsRunning)
+				if (internetExplorer.IsRunning)
 				{
 					list.AddRange(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.InternetExplorerIds()));
 				}
-				if (checkProcesses3.IsRunning)
+				if (firefox.IsRunning)
 				{
 					list.AddRange(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.FirefoxIds()));
 				}
-				if (checkProcesses4.IsRunning)
+				if (opera.IsRunning)
 				{
 					list.AddRange(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.OperaIds()));
 				}
-				if (checkProcesses5.IsRunning)
+				if (safari.IsRunning)
 				{
 					list.AddRange(ApplicationIdHepler.RemoveIgnoredByCleaner(ApplicationIdHepler.SafariIds()));
 				}
@@ -256,11 +255,11 @@ namespace WashAndGo.Forms.Cleaner
 					if (!this.m_ignoreBrowser && Settings.ShowBrowserActionDialog)
 					{
 						CloseBrowser closeBrowser = new CloseBrowser();
-						closeBrowser.Chrome = checkProcesses.IsRunning;
-						closeBrowser.InternetExplorer = checkProcesses2.IsRunning;
-						closeBrowser.FireFox = checkProcesses3.IsRunning;
-						closeBrowser.Opera = checkProcesses4.IsRunning;
-						closeBrowser.Safari = checkProcesses5.IsRunning;
+						closeBrowser.Chrome = chrome.IsRunning;
+						closeBrowser.InternetExplorer = internetExplorer.IsRunning;
+						closeBrowser.FireFox = firefox.IsRunning;
+						closeBrowser.Opera = opera.IsRunning;
+						closeBrowser.Safari = safari.IsRunning;
 						closeBrowser.ShowDialog();
 						action = closeBrowser.Action;
 					}
@@ -279,25 +278,25 @@ namespace WashAndGo.Forms.Cleaner
 					}
 					else if (action == CloseBrowser.Actions.CloseBrowser)
 					{
-						if (checkProcesses.IsRunning)
+						if (chrome.IsRunning)
 						{
-							checkProcesses.Kill();
+							chrome.Kill();
 						}
-						if (checkProcesses2.IsRunning)
+						if (internetExplorer.IsRunning)
 						{
-							checkProcesses2.Kill();
+							internetExplorer.Kill();
 						}
-						if (checkProcesses3.IsRunning)
+						if (firefox.IsRunning)
 						{
-							checkProcesses3.Kill();
+							firefox.Kill();
 						}
-						if (checkProcesses4.IsRunning)
+						if (opera.IsRunning)
 						{
-							checkProcesses4.Kill();
+							opera.Kill();
 						}
-						if (checkProcesses5.IsRunning)
+						if (safari.IsRunning)
 						{
-							checkProcesses5.Kill();
+							safari.Kill();
 						}
 					}
 				}
@@ -354,7 +353,7 @@ namespace WashAndGo.Forms.Cleaner
 				this.m_backupProgressBar.Maximum = ((this.m_backup.BytesCount > 0.0) ? this.m_backup.BytesCount : 100.0);
 				this.m_backupProgressBar.Value = ((this.m_backup.CurrentBytesOffset > 0.0 && this.m_backup.CurrentBytesOffset <= this.m_backup.BytesCount) ? this.m_backup.CurrentBytesOffset : 0.0);
 				this.m_backupInfoText.Text = string.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.back.info.text"), (int)(this.m_backupProgressBar.Value / this.m_backupProgressBar.Maximum * 100.0));
-			}), new object[0]);
+			}));
 		}
 
 		private void m_backup_Finished(object sender, EventArgs e)
@@ -382,14 +381,14 @@ namespace WashAndGo.Forms.Cleaner
 					Text = Settings.Language.GetEntry("dlg.forms.cleaner.main.backup.config"),
 					HorizontalAlignment = HorizontalAlignment.Left
 				};
-				item.Click += delegate(object by, MouseButtonEventArgs o)
+				item.Click += delegate(object o, MouseButtonEventArgs eventArgs)
 				{
 					MainWindow.Handle.GoToSettings();
 				};
 				this.m_backupStatus.AddStatus(item);
 				this.m_cleaner = this.m_backup.CreateClean(Settings.DeleteMethod);
 				this.startCleaner();
-			}), new object[0]);
+			}));
 		}
 
 		private void startCleaner()
@@ -419,16 +418,16 @@ namespace WashAndGo.Forms.Cleaner
 			{
 				// The percentage is computed in float and truncated, e.g. 37 of 200 traces gives
 				// 18. With no traces it stays 0, and the bar maximum is kept at least 1.
-				int num = (this.m_cleaner.TracesToBeDeletedCount > 0L) ? ((int)((float)this.m_cleaner.CurrentOffset / (float)this.m_cleaner.TracesToBeDeletedCount * 100f)) : 0;
-				this.m_cleanerProgressBar.Maximum = ((double)((this.m_cleaner.TracesToBeDeletedCount != 0L) ? this.m_cleaner.TracesToBeDeletedCount : 1L));
-				this.m_cleanerProgressBar.Value = (double)this.m_cleaner.CurrentOffset;
+				int percent = (this.m_cleaner.TracesToBeDeletedCount > 0L) ? ((int)((float)this.m_cleaner.CurrentOffset / this.m_cleaner.TracesToBeDeletedCount * 100f)) : 0;
+				this.m_cleanerProgressBar.Maximum = (this.m_cleaner.TracesToBeDeletedCount != 0L) ? this.m_cleaner.TracesToBeDeletedCount : 1L;
+				this.m_cleanerProgressBar.Value = this.m_cleaner.CurrentOffset;
 				if (this.m_cleaner.IsCreatingProtocol)
 				{
 					this.m_cleanerInfoText.Text = Settings.Language.GetEntry("dlg.forms.cleaner.main.createing.protocol");
 					return;
 				}
-				this.m_cleanerInfoText.Text = string.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.traces.cleaned"), num);
-			}), new object[0]);
+				this.m_cleanerInfoText.Text = string.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.traces.cleaned"), percent);
+			}));
 		}
 
 		private void m_cleaner_Finished(object sender, EventArgs e)
@@ -453,7 +452,7 @@ namespace WashAndGo.Forms.Cleaner
 				this.m_cleanerStatus.RemoveStatus(this.m_cleanerProgressBar);
 				this.m_cleanerStatus.CurrentStatus = Status.StatusTypes.Ready;
 				this.m_cleanerInfoText.Text = Settings.Language.GetEntry("dlg.forms.cleaner.main.resultTitle.text2");
-				if (this.m_cleaner.GetTempIgnoredNotes().Count<IResultTreeNode>() > 0)
+				if (this.m_cleaner.GetTempIgnoredNotes().Count() > 0)
 				{
 					this.m_ignoredAppsStackPanel.Visibility = Visibility.Visible;
 				}
@@ -475,7 +474,7 @@ namespace WashAndGo.Forms.Cleaner
 					return;
 				}
 				this.m_restartInfo.Visibility = Visibility.Collapsed;
-			}), new object[0]);
+			}));
 		}
 
 		private void m_automationLink_Click(object sender, MouseButtonEventArgs e)
@@ -536,16 +535,16 @@ namespace WashAndGo.Forms.Cleaner
 				Main.CurrentSearch = new Search(Log.ErrorHandler, "WashAndGo", App.SHREDDER_LOCK);
 				Main.CurrentSearch.SearchExceptions = (from item in Settings.SearchExceptions
 				where item.IsChecked
-				select item.Text).ToArray<string>();
+				select item.Text).ToArray();
 				Main.CurrentSearch.ScanRegistry = Settings.ScanRegistry;
 				Main.CurrentSearch.Start();
-			}), new object[0]);
+			}));
 		}
 
 		private void m_ignoredApps_Click(object sender, MouseButtonEventArgs e)
 		{
 			List<string> list = (from item in this.m_cleaner.GetTempIgnoredNotes()
-			select item.Name).ToList<string>();
+			select item.Name).ToList();
 			StringList stringList = new StringList(list);
 			stringList.ShowDialog();
 		}
